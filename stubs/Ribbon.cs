@@ -416,12 +416,12 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
             var m = new ToolStripMenuItem(item.Text ?? item.Name) { Name = item.Name, Enabled = item.Enabled, Visible = item.Visible, ToolTipText = item.ToolTip };
             m.Checked = (item as RibbonToggleButton)?.Pressed ?? (item as RibbonCheckBox)?.Checked ?? false;
             if (!(item is RibbonDropDownBase) || item is RibbonSplitButton)
-                m.Click += (s, e) => Click(item);
+                m.Click += (s, e) => PerformItemClick(item);
             return m;
         }
 
         /// <summary>Runs an item as a click does: a toggle passes its new Pressed state, a check box flips first.</summary>
-        internal void Click(RibbonItem item)
+        public void PerformItemClick(RibbonItem item)
         {
             object parameter = item.CommandParameter;
             if (item is RibbonToggleButton toggle)
