@@ -283,6 +283,7 @@ namespace FarPoint.Win.Spread
             sheet.SetActiveCell(activeRow, activeColumn);
             EnterCell?.Invoke(this, new EnterCellEventArgs(rootView, activeRow, activeColumn));
             SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(rootView, range));
+            workbook.WorkbookSet.UIManager.OnStateChanged(new GrapeCity.Spreadsheet.UI.CellStateEventArgs());
             Invalidate();
         }
 
@@ -373,7 +374,7 @@ namespace FarPoint.Win.Spread
                 return;
             if (e.Button == MouseButtons.Right)
             {
-                ContextMenuType type = ActiveWindowlessObject is Chart.SpreadChart ? ContextMenuType.Chart
+                ContextMenuType type = ActiveWindowlessObject is Chart.SpreadChart || ChartFrameSelected() ? ContextMenuType.Chart
                     : part == Part.Corner ? ContextMenuType.Corner
                     : part == Part.ColumnHeader ? ContextMenuType.ColumnHeader
                     : part == Part.RowHeader ? ContextMenuType.RowHeader : ContextMenuType.Viewport;
@@ -394,6 +395,14 @@ namespace FarPoint.Win.Spread
                     SelectRange(span ?? new CellRange(row, column, 1, 1), row, column);
                     break;
             }
+        }
+
+        /// <summary>Whether a chart frame is selected on the active sheet under the enhanced shape engine.</summary>
+        private bool ChartFrameSelected()
+        {
+            var worksheet = (GrapeCity.Spreadsheet.Worksheet)ActiveSheet.AsWorksheet();
+            return Features.EnhancedShapeEngine && worksheet.IsDrawingObjectAvailable() && worksheet.Drawing.GetProcessingDrawingObjects()
+                .Any(o => (o as GrapeCity.Spreadsheet.Drawing.GraphicFrame)?.Type == GrapeCity.Spreadsheet.Drawing.ShapeType.Chart);
         }
 
         private void ShowContextMenu(ContextMenuType type, Point location)

@@ -69,12 +69,19 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
 
     public class RibbonItem
     {
+        private string toolTip;
+        private bool enabled = true;
+        private bool visible = true;
+
+        /// <summary>Raised when ToolTip, Enabled or Visible change, so a shown menu item follows.</summary>
+        internal event EventHandler Changed;
+
         public string Name { get; set; }
         public string Text { get; set; }
-        public string ToolTip { get; set; }
+        public string ToolTip { get { return toolTip; } set { toolTip = value; Changed?.Invoke(this, EventArgs.Empty); } }
         public string KeyTip { get; set; }
-        public bool Enabled { get; set; } = true;
-        public bool Visible { get; set; } = true;
+        public bool Enabled { get { return enabled; } set { enabled = value; Changed?.Invoke(this, EventArgs.Empty); } }
+        public bool Visible { get { return visible; } set { visible = value; Changed?.Invoke(this, EventArgs.Empty); } }
         public string CommandName { get; set; }
         public object CommandParameter { get; set; }
         public List<Icon> IconSet { get; } = new List<Icon>();
@@ -173,6 +180,7 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
     public class RibbonBar : Control
     {
         private readonly MenuStrip menu = new MenuStrip { Dock = DockStyle.Top };
+        private readonly List<Action> unhook = new List<Action>();
         private readonly TextBox formulaBox = new TextBox { Dock = DockStyle.Top };
         private bool showFormulaBar = true;
         private string fileName;
@@ -236,10 +244,19 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
             var styles = new RibbonGroup { Name = "Styles", Text = "Styles" };
             styles.Add(new RibbonMenu { Name = "ConditionalFormatting", Text = "Conditional Formatting" });
             var dataTools = new RibbonGroup { Name = "DataTools", Text = "Data Tools" };
-            dataTools.Add(new RibbonSplitButton { Name = "DataValidation", Text = "Data Validation" });
+            var validation = new RibbonSplitButton { Name = "DataValidation", Text = "Data Validation" };
+            validation.Items.Add(new RibbonButton { Name = "CircleInvalidData", Text = "Circle Invalid Data" });
+            validation.Items.Add(new RibbonButton { Name = "ClearValidationCircles", Text = "Clear Validation Circles" });
+            dataTools.Add(validation);
+            var zoom = new RibbonGroup { Name = "Zoom", Text = "Zoom" };
+            foreach (int percent in new[] { 50, 100, 200 })
+                zoom.Add(new RibbonButton { Name = "Zoom" + percent, Text = percent + "%", CommandName = "Zoom", CommandParameter = percent / 100f });
             AddTab("Home", styles);
             AddTab("Formulas");
             AddTab("Data", dataTools);
+            var show = new RibbonGroup { Name = "Show", Text = "Show" };
+            show.Add(new RibbonCheckBox { Name = "ShowFormulaBar", Text = "Formula Bar", Checked = showFormulaBar });
+            AddTab("View", show, zoom);
             AddTab("Settings", new RibbonGroup { Name = "Appearance", Text = "Appearance" });
             BuildMenu();
         }
@@ -293,6 +310,12 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
                 case BuiltInCommands.Exit:
                     FindForm()?.Close();
                     return true;
+                case "ShowFormulaBar":
+                    ShowFormulaBar = !ShowFormulaBar;
+                    return true;
+                case "Zoom":
+                    spread.ActiveSheet.ZoomFactor = Convert.ToSingle(parameter);
+                    return true;
                 case BuiltInCommands.Undo:
                 case BuiltInCommands.Redo:
                     bool undo = name == BuiltInCommands.Undo;
@@ -323,6 +346,17 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
 
         /// <summary>Opens a file (a path, or a dialog when null), or the designer's (stream, excel, calc features) tuple.</summary>
         private bool Open(FpSpread spread, object parameter)
+        {
+            LegacyBehaviors before = spread.LegacyBehaviors;
+            if (!OpenDocument(spread, parameter))
+                return false;
+            // A file in the other style mode gets the default items of that mode.
+            if (((spread.LegacyBehaviors ^ before) & LegacyBehaviors.Style) != 0)
+                GenerateDefaultItems();
+            return true;
+        }
+
+        private bool OpenDocument(FpSpread spread, object parameter)
         {
             var tuple = parameter as Tuple<GrapeCity.Core.ChunkedMemoryStream, bool, CalcFeatures>;
             if (tuple != null)
@@ -361,13 +395,24 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
 
         private void BuildMenu()
         {
+            unhook.ForEach(a => a());
+            unhook.Clear();
             menu.Items.Clear();
             menu.Items.Add(TopItem(ApplicationMenu, ApplicationMenu.LeftPaneItems));
             foreach (RibbonItem item in Qat.Items)
-                menu.Items.Add(item is RibbonDropDownBase d ? TopItem(item, d.Items) : MenuItem(item));
+                menu.Items.Add(Follow(item, item is RibbonDropDownBase d ? TopItem(item, d.Items) : MenuItem(item)));
             foreach (RibbonTab tab in Tabs)
                 menu.Items.Add(TopItem(tab, null));
             menu.Items.Add(TopItem(ConfigToolBarHolder, ConfigToolBarHolder.Items));
+        }
+
+        /// <summary>Keeps a quick access menu item in step with its ribbon item until the menu is rebuilt.</summary>
+        private ToolStripMenuItem Follow(RibbonItem item, ToolStripMenuItem m)
+        {
+            EventHandler sync = (s, e) => { m.Enabled = item.Enabled; m.Visible = item.Visible; m.ToolTipText = item.ToolTip; };
+            item.Changed += sync;
+            unhook.Add(() => item.Changed -= sync);
+            return m;
         }
 
         /// <summary>A top-level menu whose drop-down is filled from the items each time it opens.</summary>
@@ -423,6 +468,8 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
         /// <summary>Runs an item as a click does: a toggle passes its new Pressed state, a check box flips first.</summary>
         public void PerformItemClick(RibbonItem item)
         {
+            if (!item.Enabled)
+                return;
             object parameter = item.CommandParameter;
             if (item is RibbonToggleButton toggle)
                 parameter = toggle.Pressed = !toggle.Pressed;

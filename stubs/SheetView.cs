@@ -76,6 +76,7 @@ namespace FarPoint.Win.Spread
     }
 
     /// <summary>The charts of a sheet.</summary>
+    [Serializable]
     public class ChartCollection : List<Chart.SpreadChart> { }
 
     /// <summary>The windowless shapes of a sheet.</summary>
@@ -93,7 +94,7 @@ namespace FarPoint.Win.Spread
         internal const int DefaultRowHeight = 20;
 
         [NonSerialized] internal FpSpread owner;
-        [NonSerialized] private ChartCollection charts;
+        private ChartCollection charts;
         [NonSerialized] private DrawingContainer drawingContainer;
         [NonSerialized] private GrapeCity.Spreadsheet.Worksheet worksheet;
         [field: NonSerialized] public event SheetViewPropertyChangeEventHandler PropertyChanged;
@@ -143,6 +144,7 @@ namespace FarPoint.Win.Spread
             set { dataModel.ColumnCount = value; OnPropertyChanged("ColumnCount"); }
         }
 
+        [DefaultValue(1f)]
         public float ZoomFactor
         {
             get { return zoomFactor; }
@@ -579,6 +581,7 @@ namespace FarPoint.Win.Spread
     {
         internal Cell(SheetView sheet, int row, int column, int row2, int column2) : base(sheet, row, column, row2, column2) { }
 
+        [TypeConverter(typeof(StringConverter))]
         public object Value
         {
             get { return sheet.dataModel.GetValue(row, column); }

@@ -1945,8 +1945,9 @@ namespace FarPoint.Win.Spread.Design
                 }
             }
 
-            // A new help button is added on every call, so each rebuild of the ribbon adds another
-            // one.
+            // The help button is added once; regenerating the default items leaves it in place.
+            if (ribbonBar.ConfigToolBarHolder.Items[HelpCommand] != null)
+                return;
             helpButton = new RibbonButton();
             scaleFactorHelpItem = (double)(FarPoint.Win.DPISupporting.DPIUtils.ScaleFactor * 16);
             sizeHelpItem = (int)Math.Round(scaleFactorHelpItem, MidpointRounding.AwayFromZero);

@@ -1,0 +1,203 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using FarPoint.Win.Spread;
+using FarPoint.Win.Spread.CellType;
+using FarPoint.Win.Spread.Chart;
+using FarPoint.Win.Spread.Design;
+using GrapeCity.Spreadsheet.Drawing;
+using GrapeCity.Spreadsheet.WinForms.Ribbon;
+using Xunit;
+
+public class ContextMenuTests
+{
+    /// <summary>A site that puts the target spread in design mode.</summary>
+    class DesignSite : ISite
+    {
+        public IComponent Component { get; set; }
+        public IContainer Container { get { return null; } }
+        public bool DesignMode { get { return true; } }
+        public string Name { get; set; }
+        public object GetService(Type serviceType) { return null; }
+    }
+
+    static ContextMenuStrip RightClick(FpSpread s, int row, int column)
+    {
+        Point p = s.GetCellLocation(row, column);
+        TestUtil.Call(s, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, p.X, p.Y, 0));
+        return s.ContextMenuStrip;
+    }
+
+    /// <summary>Right-clicks a cell and clicks the item at the end of a path through the menu's submenus.</summary>
+    static void Click(FpSpread s, int row, int column, params string[] path)
+    {
+        ContextMenuStrip menu = RightClick(s, row, column);
+        ToolStrip strip = menu;
+        ToolStripItem item = null;
+        foreach (string name in path)
+        {
+            if (item is ToolStripMenuItem parent)
+            {
+                parent.ShowDropDown();
+                strip = parent.DropDown;
+            }
+            item = strip.Items[name];
+        }
+        // The mouse, not PerformClick: under Mono PerformClick does not raise the strip's ItemClicked.
+        var e = new MouseEventArgs(MouseButtons.Left, 1, item.Bounds.X + 2, item.Bounds.Y + 2, 0);
+        TestUtil.Call(strip, "OnMouseMove", e);
+        TestUtil.Call(strip, "OnMouseUp", e);
+        menu.Close();
+        Application.DoEvents();
+    }
+
+    static string Text(CellRange r) { return r.Row + "," + r.Column + "," + r.RowCount + "," + r.ColumnCount; }
+
+    static string Selections(SheetView sheet) { return string.Join(" ", sheet.GetSelections().Select(Text)); }
+
+    static string Status(Designer d) { return TestUtil.Get<RibbonLabel>(d, "lblStatusSelectType").Text; }
+
+    static void Close(Form f, Designer d)
+    {
+        TestUtil.Call(d, "SetDirty", false);
+        f.Dispose();
+    }
+
+    [Fact]
+    public void J27_SelectAll()
+    {
+        Form f = TestUtil.Open(null, out Designer d);
+        FpSpread book = TestUtil.Book(d);
+        SheetView sheet = book.ActiveSheet;
+        sheet.Cells[1, 1].Value = 5;
+        sheet.Cells[2, 3].Value = "x";
+
+        Click(book, 0, 0, "ContextMenu.SelectAll", "SelectAll.Sheet");
+        Assert.Equal("-1,-1,-1,-1", Selections(sheet));
+        Assert.Equal("R-1C0:R-1C" + (sheet.ColumnCount - 1), TestUtil.Get<RibbonLabel>(d, "lblStatusSelectRange").Text);
+
+        Click(book, 1, 1, "ContextMenu.SelectAll", "SelectAll.Cells");
+        Assert.Equal("0,0," + sheet.RowCount + "," + sheet.ColumnCount, Selections(sheet));
+        Assert.Equal("Cells", Status(d));
+
+        Point p = book.GetCellLocation(1, -1);
+        TestUtil.Call(book, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+        Assert.Equal("Rows", Status(d));
+        Click(book, 0, 0, "ContextMenu.SelectAll", "SelectAll.Data");
+        Assert.Equal("1,1,1,1 2,3,1,1", Selections(sheet));
+        Assert.Equal("Cells", Status(d));
+        // The designer's items are added once to each rebuilt menu.
+        Assert.Single(RightClick(book, 0, 0).Items.Find("ContextMenu.SelectAll", false));
+        book.ContextMenuStrip.Close();
+        Close(f, d);
+    }
+
+    [Fact]
+    public void J28_ShowAllHiddenColumnsRows()
+    {
+        Form f = TestUtil.Open(null, out Designer d);
+        FpSpread book = TestUtil.Book(d);
+        SheetView sheet = book.ActiveSheet;
+        sheet.Rows[2].Visible = false;
+        sheet.Columns[1].Visible = false;
+
+        Click(book, 0, 0, "ShowAllHiddenColumnsRows");
+        Assert.True(sheet.Rows[2].Visible && sheet.Columns[1].Visible);
+        book.UndoManager.Undo();
+        Assert.False(sheet.Rows[2].Visible || sheet.Columns[1].Visible);
+        // The item shows only on the cells' own menu.
+        Assert.False(RightClick(book, -1, -1).Items["ShowAllHiddenColumnsRows"].Available);
+        book.ContextMenuStrip.Close();
+        Close(f, d);
+    }
+
+    [Fact]
+    public void J29_CellTypes()
+    {
+        Form f = TestUtil.Open(null, out Designer d);
+        FpSpread book = TestUtil.Book(d);
+        SheetView sheet = book.ActiveSheet;
+        TestUtil.Call(book, "SelectRange", new CellRange(1, 1, 2, 1), 1, 1);
+
+        Click(book, 1, 1, "ContextMenu.CellTypes", "CheckBoxCellType");
+        Assert.IsType<CheckBoxCellType>(sheet.Cells[2, 1].CellType);
+        Click(book, 1, 1, "ContextMenu.CellTypes", "ButtonCellType");
+        Click(book, 1, 1, "ContextMenu.CellTypes", "GcTextBoxCellType");
+        Assert.IsType<CheckBoxCellType>(sheet.Cells[1, 1].CellType);
+        Click(book, 1, 1, "ContextMenu.CellTypes", "Clear");
+        Assert.Null(sheet.Cells[1, 1].CellType);
+        Assert.Null(sheet.Cells[2, 1].CellType);
+
+        sheet.ColumnHeaderRowCount = 0;
+        sheet.ColumnFooterRowCount = 1;
+        ContextMenuStrip menu = RightClick(book, 1, 1);
+        Assert.False(menu.Items["Header"].Enabled);
+        Assert.True(menu.Items["Footer"].Enabled);
+        menu.Close();
+        // On the row header's menu, Header follows the row header's columns.
+        Assert.True(RightClick(book, 1, -1).Items["Header"].Enabled);
+        menu.Close();
+        Close(f, d);
+    }
+
+    [Fact]
+    public void J30_ChartDesigner()
+    {
+        var target = new FpSpread(LegacyBehaviors.None) { Site = new DesignSite() };
+        target.Sheets.Count = 1;
+        Form f = TestUtil.Open(target, out Designer d);
+        FpSpread book = TestUtil.Book(d);
+        var chart = new SpreadChart { Name = "Chart1" };
+        book.ActiveSheet.Charts.Add(chart);
+        book.ActiveWindowlessObject = chart;
+
+        RightClick(book, 0, 0).Close();
+        ContextMenuStrip menu = RightClick(book, 0, 0);
+        Assert.Equal(new[] { "FormatChart", "ChartDesigner" }, menu.Items.Cast<ToolStripItem>().Select(i => i.Name));
+        menu.Close();
+        Assert.Equal(new[] { "Chart Designer - Chart1" }, Designers(() => Click(book, 0, 0, "ChartDesigner")));
+
+        book.ActiveWindowlessObject = null;
+        book.Features.EnhancedShapeEngine = true;
+        var frame = new GraphicFrame { Type = ShapeType.Chart, Selected = true, GraphicObject = new GrapeCity.Spreadsheet.Charts.ChartObject { AssociatedObject = chart } };
+        ((GrapeCity.Spreadsheet.Worksheet)book.ActiveSheet.AsWorksheet()).Drawing.Objects.Add(frame);
+        Assert.Equal(new[] { "Chart Designer - Chart1" }, Designers(() => Click(book, 0, 0, "ChartDesigner")));
+        Close(f, d);
+    }
+
+    [Fact]
+    public void ChartDesignerOnlyInDesignMode()
+    {
+        Form f = TestUtil.Open(null, out Designer d);
+        FpSpread book = TestUtil.Book(d);
+        var chart = new SpreadChart();
+        book.ActiveSheet.Charts.Add(chart);
+        book.ActiveWindowlessObject = chart;
+        ContextMenuStrip menu = RightClick(book, 0, 0);
+        Assert.Equal(new[] { "FormatChart" }, menu.Items.Cast<ToolStripItem>().Select(i => i.Name));
+        menu.Close();
+        Close(f, d);
+    }
+
+    /// <summary>Runs an action, closing each chart designer it opens, and returns their titles.</summary>
+    static string[] Designers(Action action)
+    {
+        var opened = new System.Collections.Generic.List<string>();
+        using (var timer = new Timer { Interval = 50 })
+        {
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Name == "ChartDesigner" && x.Visible);
+                if (form == null)
+                    return;
+                opened.Add(form.Text);
+                form.Close();
+            };
+            timer.Start();
+            action();
+        }
+        return opened.ToArray();
+    }
+}
