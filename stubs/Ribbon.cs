@@ -48,6 +48,11 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
     /// <summary>The form that hosts a ribbon; it passes the designer's notices on as an event.</summary>
     public class RibbonForm : Form, IRibbonForm
     {
+        public RibbonForm()
+        {
+            StartPosition = FormStartPosition.Manual;
+        }
+
         public event EventHandler<ExecuteCommandEventArgs> CommandNotified;
 
         public void OnExecuteCommand(object sender, ExecuteCommandEventArgs e)
@@ -72,12 +77,13 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
         private string toolTip;
         private bool enabled = true;
         private bool visible = true;
+        private string text;
 
-        /// <summary>Raised when ToolTip, Enabled or Visible change, so a shown menu item follows.</summary>
+        /// <summary>Raised when Text, ToolTip, Enabled or Visible change, so a shown menu item or status bar follows.</summary>
         internal event EventHandler Changed;
 
         public string Name { get; set; }
-        public string Text { get; set; }
+        public string Text { get { return text; } set { text = value; Changed?.Invoke(this, EventArgs.Empty); } }
         public string ToolTip { get { return toolTip; } set { toolTip = value; Changed?.Invoke(this, EventArgs.Empty); } }
         public string KeyTip { get; set; }
         public bool Enabled { get { return enabled; } set { enabled = value; Changed?.Invoke(this, EventArgs.Empty); } }
@@ -158,7 +164,22 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
 
     public class SpreadStatusBar : Control
     {
-        public RibbonItemCollection LeftPaneItems { get; } = new RibbonItemCollection();
+        public SpreadStatusBar() { LeftPaneItems = new PaneItems(this); }
+
+        public RibbonItemCollection LeftPaneItems { get; }
+
+        /// <summary>Repaints the bar when one of its items changes.</summary>
+        private class PaneItems : RibbonItemCollection
+        {
+            private readonly Control bar;
+            public PaneItems(Control bar) { this.bar = bar; }
+
+            protected override void InsertItem(int index, RibbonItem item)
+            {
+                base.InsertItem(index, item);
+                item.Changed += (s, e) => bar.Invalidate();
+            }
+        }
 
         protected override void OnPaint(PaintEventArgs e)
         {
@@ -179,7 +200,7 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
     /// </summary>
     public class RibbonBar : Control
     {
-        private readonly MenuStrip menu = new MenuStrip { Dock = DockStyle.Top };
+        private readonly MenuStrip menu = new MenuStrip { Dock = DockStyle.Top, ShowItemToolTips = true };
         private readonly List<Action> unhook = new List<Action>();
         private readonly TextBox formulaBox = new TextBox { Dock = DockStyle.Top };
         private bool showFormulaBar = true;
@@ -305,8 +326,12 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
                 case BuiltInCommands.Save:
                     return fileName != null ? SaveTo(spread, fileName) : RunBuiltIn(BuiltInCommands.SaveAs, null);
                 case BuiltInCommands.SaveAs:
-                    using (var dialog = new SaveFileDialog { Filter = "Spread files|*.ssx" })
-                        return dialog.ShowDialog(FindForm()) == DialogResult.OK && SaveTo(spread, dialog.FileName);
+                    if (parameter is string name)
+                        return SaveTo(spread, name);
+                    // A PDF name is passed on as SaveAs with that file name, for the host to print.
+                    using (var dialog = new SaveFileDialog { Filter = "Spread files|*.ssx|PDF files|*.pdf" })
+                        return dialog.ShowDialog(FindForm()) == DialogResult.OK
+                            && (dialog.FilterIndex == 2 ? ExecuteCommand(BuiltInCommands.SaveAs, dialog.FileName) : SaveTo(spread, dialog.FileName));
                 case BuiltInCommands.Exit:
                     FindForm()?.Close();
                     return true;
@@ -460,8 +485,9 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
         {
             var m = new ToolStripMenuItem(item.Text ?? item.Name) { Name = item.Name, Enabled = item.Enabled, Visible = item.Visible, ToolTipText = item.ToolTip };
             m.Checked = (item as RibbonToggleButton)?.Pressed ?? (item as RibbonCheckBox)?.Checked ?? false;
-            if (!(item is RibbonDropDownBase) || item is RibbonSplitButton)
-                m.Click += (s, e) => PerformItemClick(item);
+            // A click that opens a split button's list (a menu item with a drop-down gets the click too) runs nothing.
+            if (!(item is RibbonDropDownBase || item is RibbonLabel) || item is RibbonSplitButton)
+                m.Click += (s, e) => { if (!m.HasDropDownItems || item is RibbonSplitButton b && b.Items.Count == 0) PerformItemClick(item); };
             return m;
         }
 
