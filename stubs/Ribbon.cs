@@ -326,8 +326,8 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
                 case BuiltInCommands.Save:
                     return fileName != null ? SaveTo(spread, fileName) : RunBuiltIn(BuiltInCommands.SaveAs, null);
                 case BuiltInCommands.SaveAs:
-                    if (parameter is string name)
-                        return SaveTo(spread, name);
+                    if (parameter is string file)
+                        return SaveTo(spread, file);
                     // A PDF name is passed on as SaveAs with that file name, for the host to print.
                     using (var dialog = new SaveFileDialog { Filter = "Spread files|*.ssx|PDF files|*.pdf" })
                         return dialog.ShowDialog(FindForm()) == DialogResult.OK

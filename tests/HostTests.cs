@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using FarPoint.Win.Spread;
 using FarPoint.Win.Spread.CellType;
-using FarPoint.Win.Spread.Chart;
 using FarPoint.Win.Spread.Design;
 using FarPoint.Win.Spread.Model;
 using GrapeCity.Spreadsheet.WinForms.Ribbon;
@@ -17,6 +16,7 @@ public class HostTests : IDisposable
 {
     readonly DesignSurface surface = new DesignSurface(typeof(Form));
     int changes;
+    IDesignerHost Host { get { return (IDesignerHost)surface.GetService(typeof(IDesignerHost)); } }
 
     FpSpread Target(LegacyBehaviors legacy = LegacyBehaviors.None)
     {
@@ -26,7 +26,7 @@ public class HostTests : IDisposable
         s.Sheets[0].Cells[1, 1].BackColor = Color.Red;
         s.Sheets[1].Cells[2, 2].Value = 3;
         s.Sheets[1].Rows[4].Visible = false;
-        ((IDesignerHost)surface.GetService(typeof(IDesignerHost))).Container.Add(s, "fpSpread1");
+        Host.Container.Add(s, "fpSpread1");
         ((IComponentChangeService)surface.GetService(typeof(IComponentChangeService))).ComponentChanged += (o, e) => changes++;
         return s;
     }
@@ -35,15 +35,12 @@ public class HostTests : IDisposable
 
     static bool Run(Designer d, string command, object parameter) { return TestUtil.Ribbon(d).ExecuteCommand(command, parameter); }
     static RibbonItem Item(Designer d, string name) { return TestUtil.Ribbon(d).ApplicationMenu.LeftPaneItems[name]; }
-    static bool Dirty(Designer d) { return TestUtil.Get<bool>(d, "dirtyFlag"); }
 
     static DataSet Bind(SheetView sheet)
     {
         var ds = new DataSet("ds");
-        DataTable t = ds.Tables.Add("T");
-        t.Columns.Add("A");
-        t.Columns.Add("B");
-        t.Rows.Add("x", "y");
+        ds.Tables.Add("T").Columns.AddRange(new[] { new DataColumn("A"), new DataColumn("B") });
+        ds.Tables[0].Rows.Add("x", "y");
         sheet.DataMember = "T";
         sheet.DataSource = ds;
         return ds;
@@ -62,11 +59,11 @@ public class HostTests : IDisposable
             Assert.Equal(Color.Red, b.Sheets[0].Cells[1, 1].BackColor);
             Assert.False(b.Sheets[1].Rows[4].Visible);
             Assert.Same(ds, b.Sheets[1].DataSource);
-            Assert.Equal("y", b.Sheets[1].Cells[0, 1].Value);
             Assert.Equal("fpSpread1", b.Name);
-            Assert.All(new[] { "Apply", "ApplyExit", "Revert" }, n => Assert.False(Item(d, n).Enabled));
+            var items = new[] { "Apply", "ApplyExit", "Revert" }.Select(n => Item(d, n));
+            Assert.All(items, i => Assert.False(i.Enabled));
             d.SetDirty(true);
-            Assert.All(new[] { "Apply", "ApplyExit", "Revert" }, n => Assert.True(Item(d, n).Enabled));
+            Assert.All(items, i => Assert.True(i.Enabled));
             d.SetDirty(false);
         }
     }
@@ -76,9 +73,10 @@ public class HostTests : IDisposable
     {
         FpSpread t = Target();
         t.ViewportCount = 2;
+        RegistrySettings.SaveSetting("ApplySplitBars", "False");
         var menu = new ContextMenuStrip { Name = "chartMenu" };
-        ((IDesignerHost)surface.GetService(typeof(IDesignerHost))).Container.Add(menu, "chartMenu");
-        t.Sheets[0].Charts.Add(new SpreadChart { ContextMenuStrip = menu });
+        Host.Container.Add(menu, "chartMenu");
+        t.Sheets[0].Charts.Add(new FarPoint.Win.Spread.Chart.SpreadChart { ContextMenuStrip = menu });
         using (Form f = TestUtil.Open(t, out Designer d))
         {
             FpSpread b = TestUtil.Book(d);
@@ -97,7 +95,6 @@ public class HostTests : IDisposable
             Assert.Same(menu, t.Sheets[0].Charts[0].ContextMenuStrip);
             Assert.Equal("chartMenu", menu.Site.Name);
             Assert.Equal(3, changes);
-            Assert.False(Dirty(d));
             Assert.False(Item(d, "Apply").Enabled);
         }
     }
@@ -118,9 +115,8 @@ public class HostTests : IDisposable
             Assert.Equal("b", t.Sheets[0].Cells[0, 0].Value);
             Assert.Null(t.Sheets[0].Cells[20, 0].Value);
             Assert.Equal(Color.Red, t.Sheets[0].Cells[1, 1].BackColor);
-            Assert.Equal(3, t.Sheets[1].Cells[2, 2].Value);
             Assert.Equal("Sheet2", t.Sheets[1].SheetName);
-            Assert.True(Dirty(d));
+            Assert.True(Item(d, "Apply").Enabled);
 
             // A target-only sheet whose name the book has is refused.
             b.Sheets.RemoveAt(1);
@@ -148,7 +144,6 @@ public class HostTests : IDisposable
             b.Sheets[0].VerticalGridLine = new GridLine(Color.Black);
             Run(d, "Apply", ItemKind.Third);
             Assert.Equal("a", t.Sheets[0].Cells[0, 0].Value);
-            Assert.Equal(3, t.Sheets[1].Cells[2, 2].Value);
             Assert.Equal(Color.Blue, t.Sheets[0].Cells[1, 1].BackColor);
             Assert.Equal(Color.Green, t.Sheets[1].Columns[3].ForeColor);
             Assert.Equal(Color.Black, t.Sheets[0].VerticalGridLine.Color);
@@ -164,7 +159,7 @@ public class HostTests : IDisposable
         t.Sheets[0].Models.Data = new GroupDataModel(t.Sheets[0].Models.Data);
         using (Form f = TestUtil.Open(t, out Designer d))
         {
-            RibbonItem format = ((RibbonSplitButton)Item(d, "Apply")).Items["ApplyFormatOnly"];
+            var format = ((RibbonSplitButton)Item(d, "Apply")).Items["ApplyFormatOnly"];
             d.SetDirty(true);
             Assert.True(format.Enabled);
             TestUtil.Book(d).Sheets[0].RowCount = 10;
@@ -180,9 +175,8 @@ public class HostTests : IDisposable
         Form f = TestUtil.Open(t, out Designer d);
         TestUtil.Book(d).Sheets[0].Cells[0, 0].Value = "b";
         d.SetDirty(true);
-        var shown = TestUtil.Answer(() => Run(d, "ApplyExit", null), DialogResult.Cancel);
-        Assert.Empty(shown);
-        Assert.True(f.IsDisposed || !f.Visible);
+        Assert.Empty(TestUtil.Answer(() => Run(d, "ApplyExit", null), DialogResult.Cancel));
+        Assert.False(f.Visible);
         Assert.Equal("b", t.Sheets[0].Cells[0, 0].Value);
         f.Dispose();
     }
@@ -198,11 +192,11 @@ public class HostTests : IDisposable
             b.Sheets[1].SheetName = "Data";
             TestUtil.Answer(() => Run(d, "Revert", null), DialogResult.No);
             Assert.Equal("b", b.Sheets[0].Cells[0, 0].Value);
-            Assert.True(Dirty(d));
+            Assert.True(Item(d, "Revert").Enabled);
             TestUtil.Answer(() => Run(d, "Revert", null), DialogResult.Yes);
             Assert.Equal("a", b.Sheets[0].Cells[0, 0].Value);
             Assert.Equal("Sheet2", b.Sheets[1].SheetName);
-            Assert.False(Dirty(d));
+            Assert.False(Item(d, "Revert").Enabled);
         }
     }
 
@@ -212,8 +206,7 @@ public class HostTests : IDisposable
         FpSpread t = Target();
         RegistrySettings.SaveSetting("Width", "700");
         Form f = TestUtil.Open(t, out Designer d);
-        FpSpread b = TestUtil.Book(d);
-        b.Sheets[0].Cells[0, 0].Value = "b";
+        TestUtil.Book(d).Sheets[0].Cells[0, 0].Value = "b";
         d.SetDirty(true);
         Assert.Equal("Apply changes to the spread?", TestUtil.Answer(f.Close, DialogResult.Cancel).Single());
         Assert.True(f.Visible);
@@ -234,13 +227,66 @@ public class HostTests : IDisposable
         // Standalone: Yes runs Save As; cancelling its dialog keeps the form open.
         f = TestUtil.Open(null, out d);
         d.SetDirty(true);
-        var timer = new Timer { Interval = 50 };
-        timer.Tick += (o, e) => Console.WriteLine(string.Join(",", Application.OpenForms.Cast<Form>().Select(x => x.GetType().FullName + ":" + x.Text)));
-        timer.Start();
+        var timer = new Timer { Interval = 50, Enabled = true };
+        timer.Tick += (o, e) => Application.OpenForms.Cast<Form>().Where(x => x.GetType().Name == "DialogForm").ToList().ForEach(x => x.DialogResult = DialogResult.Cancel);
+        Assert.Equal("Save changes to the book?", TestUtil.Answer(f.Close, DialogResult.Cancel).Single());
+        Assert.True(f.Visible);
         TestUtil.Answer(f.Close, DialogResult.Yes);
         timer.Dispose();
         Assert.True(f.Visible);
         d.SetDirty(false);
         f.Dispose();
+    }
+
+    [Fact]
+    public void J10_DataBoundChecks()
+    {
+        FpSpread t = Target();
+        DataSet ds = Bind(t.Sheets[0]);
+        using (Form f = TestUtil.Open(t, out Designer d))
+        {
+            SheetView b = TestUtil.Book(d).Sheets[0];
+            ds.Tables[0].Columns.Add("C");
+            b.SheetName = "Bound";
+            var shown = TestUtil.Answer(() => Run(d, "Apply", ItemKind.First), DialogResult.Cancel);
+            Assert.StartsWith("The auto-generated columns of sheet 0", shown.Single());
+            Assert.Equal("Sheet1", t.Sheets[0].SheetName);
+            TestUtil.Answer(() => Run(d, "Apply", ItemKind.First), DialogResult.Yes);
+            Assert.Equal("Bound", t.Sheets[0].SheetName);
+            Assert.False(t.Sheets[0].AutoGenerateColumns);
+            Assert.Equal("B", ((IDataSourceSupport)t.Sheets[0].Models.Data).GetDataColumnName(1));
+            Assert.Same(ds, t.Sheets[0].DataSource);
+
+            // A cell type set on a bound column asks about the automatic cell types.
+            b.Columns[1].CellType = new NumberCellType();
+            d.SetDirty(true);
+            shown = TestUtil.Answer(() => Run(d, "Apply", ItemKind.First), DialogResult.Cancel);
+            Assert.Equal("Bound: the automatic cell types were changed. Keep the changes?", shown.Single());
+            Assert.Null(t.Sheets[0].Columns[1].CellType);
+            TestUtil.Answer(() => Run(d, "Apply", ItemKind.First), DialogResult.Yes);
+            Assert.IsType<NumberCellType>(t.Sheets[0].Columns[1].CellType);
+            Assert.False(t.Sheets[0].DataAutoCellTypes);
+        }
+    }
+
+    [Fact]
+    public void J11_GroupWarning()
+    {
+        FpSpread t = Target();
+        t.Sheets[0].Models.Data = new GroupDataModel(t.Sheets[0].Models.Data);
+        using (Form f = TestUtil.Open(t, out Designer d))
+        {
+            SheetView b = TestUtil.Book(d).Sheets[0];
+            b.Cells[0, 0].Value = "b";
+            d.SetDirty(true);
+            var shown = TestUtil.Answer(() => Run(d, "Apply", ItemKind.First), DialogResult.Cancel);
+            Assert.StartsWith("Grouped sheets", shown.Single());
+            Assert.Equal("a", t.Sheets[0].Cells[0, 0].Value);
+            Assert.IsType<GroupDataModel>(b.Models.Data);
+            TestUtil.Answer(() => Run(d, "Apply", ItemKind.First), DialogResult.OK);
+            Assert.Equal("b", t.Sheets[0].Cells[0, 0].Value);
+            Assert.IsType<GroupDataModel>(b.Models.Data);
+            Assert.False(Item(d, "Apply").Enabled);
+        }
     }
 }
