@@ -14,6 +14,14 @@ using Xunit;
 // Property grid, object combo and status bar, driven through the control's clicks and the grid's own edits.
 public class GridTests
 {
+    /// <summary>Opens the designer with the grid shown and room for the cells and tabs the tests click.</summary>
+    static Form Open(FpSpread target, out Designer d)
+    {
+        foreach (var kv in new[] { ("ShowPropertyGrid", "True"), ("Top", "0"), ("Left", "0"), ("Width", "1000"), ("Height", "700"), ("PropGridWidth", "300") })
+            RegistrySettings.SaveSetting(kv.Item1, kv.Item2);
+        return TestUtil.Open(target, out d);
+    }
+
     static void Click(FpSpread s, Point p)
     {
         typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
@@ -67,7 +75,7 @@ public class GridTests
     [Fact]
     public void J22_ObjectComboShowsSpreadSheetOrSelection()
     {
-        using (Form f = TestUtil.Open(null, out Designer d))
+        using (Form f = Open(null, out Designer d))
         {
             FpSpread s = TestUtil.Book(d);
             SheetView sheet = s.ActiveSheet;
@@ -100,7 +108,7 @@ public class GridTests
     [Fact]
     public void J23_GridEditsMarkDirtyAndReachStatusAndRibbon()
     {
-        using (Form f = TestUtil.Open(null, out Designer d))
+        using (Form f = Open(null, out Designer d))
         {
             FpSpread s = TestUtil.Book(d);
             PropertyGrid g = Grid(d);
@@ -137,7 +145,7 @@ public class GridTests
     [Fact]
     public void J24_ResetFromGridMenu()
     {
-        using (Form f = TestUtil.Open(null, out Designer d))
+        using (Form f = Open(null, out Designer d))
         {
             FpSpread s = TestUtil.Book(d);
             PropertyGrid g = Grid(d);
@@ -145,7 +153,7 @@ public class GridTests
             Combo(d).SelectedIndex = 1;
             Edit(g, "ZoomFactor", 2f);
             TestUtil.Call(d, "SetDirty", false);
-            var gi = g.SelectedGridItem; Assert.Equal("x", gi.Label + " " + gi.PropertyDescriptor.CanResetValue(s.ActiveSheet) + " " + reset.Enabled + gi.PropertyDescriptor.Attributes[typeof(System.ComponentModel.DefaultValueAttribute)]);
+            g.SelectedGridItem = Item(g, "ZoomFactor");   // as the right click on it does
             reset.PerformClick();
             Assert.Equal(1f, s.ActiveSheet.ZoomFactor);
             Assert.EndsWith(" 100%", Status(d));
@@ -154,6 +162,7 @@ public class GridTests
             Click(s, 2, -1);
             Edit(g, "Label", "L");
             Assert.Equal("L", s.ActiveSheet.Rows[2].Label);
+            g.SelectedGridItem = Item(g, "Label");
             reset.PerformClick();
             Assert.Equal("", s.ActiveSheet.Rows[2].Label);
             Assert.Equal("", Item(g, "Label").Value);
@@ -164,7 +173,7 @@ public class GridTests
     [Fact]
     public void J25_StatusFollowsClicksSheetsAndProperties()
     {
-        using (Form f = TestUtil.Open(null, out Designer d))
+        using (Form f = Open(null, out Designer d))
         {
             FpSpread s = TestUtil.Book(d);
             s.Sheets.Count = 2;
@@ -193,7 +202,7 @@ public class GridTests
     [Fact]
     public void J26_ActiveShapeShowsInGridUntilDeactivated()
     {
-        using (Form f = TestUtil.Open(null, out Designer d))
+        using (Form f = Open(null, out Designer d))
         {
             FpSpread s = TestUtil.Book(d);
             Assert.True(s.Features.EnhancedShapeEngine);
@@ -236,7 +245,7 @@ public class GridTests
         ts.DrawingContainer.ContainedObjects.Add(locked);
         var during = new List<bool>();
         ts.PropertyChanged += (o, e) => { if (e.PropertyName == "DataSource") during.Add(free.Locked && locked.Locked); };
-        using (Form f = TestUtil.Open(target, out Designer d))
+        using (Form f = Open(target, out Designer d))
         {
             TestUtil.Book(d).ActiveSheet.Cells[0, 0].Value = "x";
             Assert.True(d.RibbonControl.ExecuteCommand("Apply", ItemKind.Second));
