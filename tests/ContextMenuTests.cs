@@ -13,20 +13,9 @@ using Xunit;
 
 public class ContextMenuTests
 {
-    /// <summary>A site that puts the target spread in design mode.</summary>
-    class DesignSite : ISite
-    {
-        public IComponent Component { get; set; }
-        public IContainer Container { get { return null; } }
-        public bool DesignMode { get { return true; } }
-        public string Name { get; set; }
-        public object GetService(Type serviceType) { return null; }
-    }
-
     static ContextMenuStrip RightClick(FpSpread s, int row, int column)
     {
-        Point p = s.GetCellLocation(row, column);
-        TestUtil.Call(s, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, p.X, p.Y, 0));
+        TestUtil.Click(s, s.GetCellLocation(row, column), MouseButtons.Right);
         return s.ContextMenuStrip;
     }
 
@@ -145,7 +134,7 @@ public class ContextMenuTests
     [Fact]
     public void J30_ChartDesigner()
     {
-        var target = new FpSpread(LegacyBehaviors.None) { Site = new DesignSite() };
+        var target = new FpSpread(LegacyBehaviors.None) { Site = new TestUtil.DesignSite() };
         target.Sheets.Count = 1;
         Form f = TestUtil.Open(target, out Designer d);
         FpSpread book = TestUtil.Book(d);

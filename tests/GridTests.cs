@@ -22,14 +22,7 @@ public class GridTests
         return TestUtil.Open(target, out d);
     }
 
-    static void Click(FpSpread s, Point p)
-    {
-        typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(s, new object[] { new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0) });
-        Application.DoEvents();
-    }
-
-    static void Click(FpSpread s, int row, int col) { Click(s, s.GetCellLocation(row, col)); }
+    static void Click(FpSpread s, int row, int col) { TestUtil.Click(s, s.GetCellLocation(row, col)); }
 
     static string Status(Designer d)
     {
@@ -39,7 +32,6 @@ public class GridTests
 
     static PropertyGrid Grid(Designer d) { return TestUtil.Get<PropertyGrid>(d, "propGrid"); }
     static ComboBox Combo(Designer d) { return TestUtil.Get<ComboBox>(d, "cboSelect"); }
-    static bool Dirty(Designer d) { return TestUtil.Get<bool>(d, "dirtyFlag"); }
 
     /// <summary>The grid's objects as "Type r,c,r2,c2" (the range of a wrapper).</summary>
     static string Shown(Designer d)
@@ -48,29 +40,6 @@ public class GridTests
             ? $"{w.GetType().Name} {w.row},{w.column},{w.row2},{w.column2}" : o.GetType().Name));
     }
 
-    static GridItem Item(PropertyGrid g, string label)
-    {
-        GridItem root = g.SelectedGridItem;
-        while (root.Parent != null)
-            root = root.Parent;
-        return Find(root, label);
-    }
-
-    static GridItem Find(GridItem i, string label)
-    {
-        if (i.Label == label && i.PropertyDescriptor != null)
-            return i;
-        return i.GridItems.Cast<GridItem>().Select(c => Find(c, label)).FirstOrDefault(r => r != null);
-    }
-
-    /// <summary>Sets a property as the grid's editor does: its entry's SetValue, which raises PropertyValueChanged.</summary>
-    static void Edit(PropertyGrid g, string label, object value)
-    {
-        GridItem item = Item(g, label);
-        g.SelectedGridItem = item;
-        Assert.True((bool)item.GetType().GetMethod("SetValue").Invoke(item, new[] { value, null }), label);
-        Application.DoEvents();
-    }
 
     [Fact]
     public void J22_ObjectComboShowsSpreadSheetOrSelection()
@@ -116,29 +85,29 @@ public class GridTests
             d.RibbonControl.BeforeRefreshState += (o, e) => told.Add(e.Type);
 
             Combo(d).SelectedIndex = 1;
-            Edit(g, "SheetName", "Data");
-            Edit(g, "ZoomFactor", 1.5f);
+            TestUtil.EditInGrid(g, "SheetName", "Data");
+            TestUtil.EditInGrid(g, "ZoomFactor", 1.5f);
             Assert.Equal("Sheet(Data) R0C0:R0C0 150%", Status(d));
-            Assert.True(Dirty(d));
+            Assert.True(TestUtil.Dirty(d));
             Assert.Contains(StateType.Worksheet, told);
 
             Combo(d).SelectedIndex = 0;
             ContextMenuStrip menu = s.ContextMenuStrip;
             TestUtil.Call(d, "SetDirty", false);
-            Edit(g, "RichClipboard", false);
+            TestUtil.EditInGrid(g, "RichClipboard", false);
             Assert.NotSame(menu, s.ContextMenuStrip);
-            Assert.True(Dirty(d));
+            Assert.True(TestUtil.Dirty(d));
             // standalone, a Style change also resets the book
-            Edit(g, "LegacyBehaviors", LegacyBehaviors.Style);
+            TestUtil.EditInGrid(g, "LegacyBehaviors", LegacyBehaviors.Style);
             Assert.Equal("Sheet1", s.ActiveSheet.SheetName);
 
             Click(s, 1, 1);
             TestUtil.Call(d, "SetDirty", false);
             told.Clear();
-            Edit(g, "Value", "7");
+            TestUtil.EditInGrid(g, "Value", "7");
             Assert.Equal("7", s.ActiveSheet.Cells[1, 1].Value);
             Assert.Contains(StateType.Cell, told);
-            Assert.True(Dirty(d));
+            Assert.True(TestUtil.Dirty(d));
         }
     }
 
@@ -151,21 +120,21 @@ public class GridTests
             PropertyGrid g = Grid(d);
             ToolStripItem reset = TestUtil.Get<ContextMenuStrip>(d, "propGridContextMenuStrip").Items[0];
             Combo(d).SelectedIndex = 1;
-            Edit(g, "ZoomFactor", 2f);
+            TestUtil.EditInGrid(g, "ZoomFactor", 2f);
             TestUtil.Call(d, "SetDirty", false);
-            g.SelectedGridItem = Item(g, "ZoomFactor");   // as the right click on it does
+            g.SelectedGridItem = TestUtil.GridItem(g, "ZoomFactor");   // as the right click on it does
             reset.PerformClick();
             Assert.Equal(1f, s.ActiveSheet.ZoomFactor);
             Assert.EndsWith(" 100%", Status(d));
-            Assert.True(Dirty(d));
+            Assert.True(TestUtil.Dirty(d));
 
             Click(s, 2, -1);
-            Edit(g, "Label", "L");
+            TestUtil.EditInGrid(g, "Label", "L");
             Assert.Equal("L", s.ActiveSheet.Rows[2].Label);
-            g.SelectedGridItem = Item(g, "Label");
+            g.SelectedGridItem = TestUtil.GridItem(g, "Label");
             reset.PerformClick();
             Assert.Equal("", s.ActiveSheet.Rows[2].Label);
-            Assert.Equal("", Item(g, "Label").Value);
+            Assert.Equal("", TestUtil.GridItem(g, "Label").Value);
             TestUtil.Call(d, "SetDirty", false);
         }
     }
@@ -190,7 +159,7 @@ public class GridTests
 
             s.ActiveSheet.ZoomFactor = 0.5f;
             Assert.EndsWith(" 50%", Status(d));
-            Click(s, new Point(4 + 80 + 10, s.Height - 10));   // the second sheet's tab
+            TestUtil.Click(s, new Point(4 + 80 + 10, s.Height - 10));   // the second sheet's tab
             Assert.Equal(1, s.ActiveSheetIndex);
             Assert.Equal("Cells R0C0:R0C0 100%", Status(d));
             Combo(d).SelectedIndex = 0;

@@ -21,19 +21,10 @@ using Xunit;
 // Jobs J12-J21: ribbon commands that the designer handles.
 public class RibbonTests
 {
-    class DesignSite : ISite
-    {
-        public IComponent Component { get; set; }
-        public IContainer Container => null;
-        public bool DesignMode => true;
-        public string Name { get; set; }
-        public object GetService(Type t) => null;
-    }
-
     static FpSpread Target(LegacyBehaviors legacy, bool design)
     {
         var t = new FpSpread(legacy) { Sheets = { Count = 1 } };
-        if (design) t.Site = new DesignSite { Component = t };
+        if (design) t.Site = new TestUtil.DesignSite { Component = t };
         return t;
     }
 
@@ -50,7 +41,6 @@ public class RibbonTests
 
     static RibbonItem Item(RibbonBar r, string tab, string group, string name) => r.Tabs[tab].Groups[group].Items[name];
     static RibbonItemCollection Prefs(RibbonBar r) => ((RibbonMenu)Item(r, "Settings", "Designer", "Preferences")).Items;
-    static bool Dirty(Designer d) => TestUtil.Get<bool>(d, "dirtyFlag");
 
     // Runs an action; when the named form shows, fills it and answers OK.
     static void AnswerForm(Action action, string name, Action<Form> fill)
@@ -70,19 +60,6 @@ public class RibbonTests
         string path = Path.Combine(Path.GetTempPath(), "ribbon" + legacy + ".ssx");
         using (var stream = File.Create(path)) s.Save(stream, false);
         return path;
-    }
-
-    // Sets a property of the spread as an edit in the property grid does (Mono's GridEntry.SetValue).
-    static void EditInGrid(Designer d, string label, object value)
-    {
-        TestUtil.Get<ComboBox>(d, "cboSelect").SelectedIndex = 0;
-        GridItem item = TestUtil.Get<PropertyGrid>(d, "propGrid").SelectedGridItem;
-        while (item.Parent != null) item = item.Parent;
-        Func<GridItem, IEnumerable<GridItem>> all = null;
-        all = g => new[] { g }.Concat(g.GridItems.Cast<GridItem>().SelectMany(all));
-        item = all(item).First(g => g.Label == label);
-        item.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-            .First(m => m.Name == "SetValue" && m.GetParameters().Length == 2).Invoke(item, new object[] { value, null });
     }
 
     [Fact]
@@ -117,7 +94,7 @@ public class RibbonTests
         try
         {
             Assert.Equal(file, common.FindHelpFile());
-            Run(null, (d, r, b, f) => { r.PerformItemClick(r.ConfigToolBarHolder.Items["Help"]); Assert.False(Dirty(d)); });
+            Run(null, (d, r, b, f) => { r.PerformItemClick(r.ConfigToolBarHolder.Items["Help"]); Assert.False(TestUtil.Dirty(d)); });
         }
         finally
         {
@@ -139,7 +116,7 @@ public class RibbonTests
             Prefs(r).ToList().ForEach(r.PerformItemClick);
             Assert.Equal(both, b.DesignerBehaviors & both);
             Assert.Equal((true, true, true, false), (TestUtil.Get<bool>(d, "ignoreApplySplitBars"),
-                TestUtil.Get<SplitContainer>(d, "splitContainer1").Panel2Collapsed, TestUtil.Get<bool>(d, "showAllConditionWithFormat"), Dirty(d)));
+                TestUtil.Get<SplitContainer>(d, "splitContainer1").Panel2Collapsed, TestUtil.Get<bool>(d, "showAllConditionWithFormat"), TestUtil.Dirty(d)));
         });
         Run(Target(LegacyBehaviors.Style, true), (d, r, b, f) =>
             Assert.Equal(new[] { true, true, false, true, true }, Prefs(r).Select(i => ((RibbonToggleButton)i).Pressed)));
@@ -156,7 +133,7 @@ public class RibbonTests
             foreach (string n in new[] { "DynamicArray", "ReserveFormulaWhiteSpaces", "DynamicArray" })
                 r.PerformItemClick(Item(r, "Formulas", "CalculationEngine", n));
             Assert.Equal(CalcFeatures.FormulaNames | CalcFeatures.ReserveFormulaWhiteSpaces, engine.CalcFeatures);
-            Assert.True(Dirty(d));
+            Assert.True(TestUtil.Dirty(d));
         });
     }
 
@@ -175,7 +152,7 @@ public class RibbonTests
             b.ActiveSheet.AddSelection(1, 1, 2, 1);
             AnswerForm(() => r.PerformItemClick(menu.Items["OldCfBetween"]), "ConditionalFormatDialog", x => { x.Controls["value1"].Text = "1"; x.Controls["value2"].Text = "9"; });
             ConditionalFormat cf = model.GetConditionalFormats(2, 1).Single();
-            Assert.Equal((ComparisonOperator.Between, "1", "9", true), (cf.Operator, cf.Value1, cf.Value2, Dirty(d)));
+            Assert.Equal((ComparisonOperator.Between, "1", "9", true), (cf.Operator, cf.Value1, cf.Value2, TestUtil.Dirty(d)));
 
             r.PerformItemClick(menu.Items["OldCfClearRules"]);
             Assert.IsType<ClearConditionalFormatUndoAction>(b.UndoManager.UndoList[0]);
@@ -252,7 +229,8 @@ public class RibbonTests
         {
             object menu = b.ContextMenuStrip;
             b.ActiveSheet.Cells[0, 0].Value = "x";
-            EditInGrid(d, "LegacyBehaviors", LegacyBehaviors.Style);
+            TestUtil.Get<ComboBox>(d, "cboSelect").SelectedIndex = 0;
+            TestUtil.EditInGrid(TestUtil.Get<PropertyGrid>(d, "propGrid"), "LegacyBehaviors", LegacyBehaviors.Style);
             Assert.Equal((null, false), (b.ActiveSheet.Cells[0, 0].Value, menu == b.ContextMenuStrip));
             Func<string[]> appearance = () => r.Tabs["Settings"].Groups["Appearance"].Items.Select(i => i.Name).ToArray();
             Assert.Equal(new[] { "ManageStyle", "AlternatingRow" }, appearance());

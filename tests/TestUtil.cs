@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -33,6 +35,49 @@ internal static class TestUtil
 
     public static RibbonBar Ribbon(Designer d) { return Get<RibbonBar>(d, "ribbonBar"); }
     public static FpSpread Book(Designer d) { return Get<FpSpread>(d, "bookSpread"); }
+    public static bool Dirty(Designer d) { return Get<bool>(d, "dirtyFlag"); }
+
+    /// <summary>A site that puts a target spread in design mode.</summary>
+    public class DesignSite : ISite
+    {
+        public IComponent Component { get; set; }
+        public IContainer Container { get { return null; } }
+        public bool DesignMode { get { return true; } }
+        public string Name { get; set; }
+        public object GetService(Type serviceType) { return null; }
+    }
+
+    /// <summary>Presses a mouse button on the control at a point, as the mouse does.</summary>
+    public static void Click(FpSpread s, Point p, MouseButtons button = MouseButtons.Left)
+    {
+        Call(s, "OnMouseDown", new MouseEventArgs(button, 1, p.X, p.Y, 0));
+        Application.DoEvents();
+    }
+
+    /// <summary>The grid's entry for a property, found by its label.</summary>
+    public static GridItem GridItem(PropertyGrid g, string label)
+    {
+        GridItem root = g.SelectedGridItem;
+        while (root.Parent != null)
+            root = root.Parent;
+        return Find(root, label);
+    }
+
+    private static GridItem Find(GridItem i, string label)
+    {
+        if (i.Label == label && i.PropertyDescriptor != null)
+            return i;
+        return i.GridItems.Cast<GridItem>().Select(c => Find(c, label)).FirstOrDefault(r => r != null);
+    }
+
+    /// <summary>Sets a property as the grid's editor does: its entry's SetValue (Mono's), which raises PropertyValueChanged.</summary>
+    public static void EditInGrid(PropertyGrid g, string label, object value)
+    {
+        GridItem item = GridItem(g, label);
+        g.SelectedGridItem = item;
+        Xunit.Assert.True((bool)item.GetType().GetMethod("SetValue").Invoke(item, new[] { value, null }), label);
+        Application.DoEvents();
+    }
 
     /// <summary>
     /// Runs an action, answering each message box it shows with the next result, and returns the
