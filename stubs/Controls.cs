@@ -36,11 +36,6 @@ namespace FarPoint.Win.Spread.DrawingSpace
         public string Name { get; set; }
         public bool Locked { get; set; }
         [field: NonSerialized] public event MouseEventHandler MouseDown;
-
-        internal void OnMouseDown(MouseEventArgs e)
-        {
-            MouseDown?.Invoke(this, e);
-        }
     }
 
     /// <summary>The note a data validation shows.</summary>

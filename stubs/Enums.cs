@@ -9,16 +9,16 @@ using System.Windows.Forms;
 namespace FarPoint.Win.Spread
 {
     [Flags]
-    public enum LegacyBehaviors { None = 0, Style = 1, Shape = 2, KeyMap = 4, All = 7 }
+    public enum LegacyBehaviors { None = 0, Style = 1, Shape = 2 }
 
     [Flags]
-    public enum DesignerBehaviors { None = 0, AllowArrayResize = 1, DefineName = 2, AllowDragFill = 4, ShowHiddenSheets = 8, EnhancedConditionalFormatting = 16 }
+    public enum DesignerBehaviors { AllowArrayResize = 1, DefineName = 2, AllowDragFill = 4, ShowHiddenSheets = 8, EnhancedConditionalFormatting = 16 }
 
-    public enum ScaleMode { Normal, StyleToCharacter }
-    public enum RichTextEditMode { Off, Auto, On }
-    public enum PdfWriteMode { New, Append, Single }
-    public enum NonEmptyItemFlag { Data = 1, Style = 2, Tag = 4 }
-    public enum OperationMode { Normal, ReadOnly, RowMode, SingleSelect, MultiSelect, ExtendedSelect }
+    public enum ScaleMode { StyleToCharacter = 1 }
+    public enum RichTextEditMode { Auto = 1 }
+    public enum PdfWriteMode { Single = 2 }
+    public enum NonEmptyItemFlag { Data = 1 }
+    public enum OperationMode { RowMode = 2 }
     public enum CellRangeType { RangeUnknown, SheetRange, ColumnRange, RowRange }
     public enum ContextMenuType { Viewport, Corner, ColumnHeader, RowHeader, ColumnFooter, SheetTab, Chart, Shape }
     public enum ComparisonOperator { EqualTo, NotEqualTo, GreaterThan, GreaterThanOrEqualTo, LessThan, LessThanOrEqualTo, Between, NotBetween, IsTrue, IsFalse, IsEmpty }
@@ -194,10 +194,10 @@ namespace FarPoint.Win.Spread
 namespace FarPoint.Excel
 {
     [Flags]
-    public enum ExcelSaveFlags { NoFlagsSet = 0, UseOOXMLFormat = 1, Exchangeable = 2, DocumentCaching = 4 }
+    public enum ExcelSaveFlags { UseOOXMLFormat = 1, Exchangeable = 2, DocumentCaching = 4 }
 
     [Flags]
-    public enum ExcelOpenFlags { NoFlagsSet = 0, UseOOXMLFormat = 1 }
+    public enum ExcelOpenFlags { UseOOXMLFormat = 1 }
 }
 
 namespace GrapeCity.Core

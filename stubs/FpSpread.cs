@@ -349,15 +349,6 @@ namespace FarPoint.Win.Spread
             return row >= 0 && column >= 0 ? Part.Cell : Part.None;
         }
 
-        /// <summary>The top-left point of a cell (-1 for a header) as this control lays it out.</summary>
-        internal Point GetCellLocation(int row, int column)
-        {
-            SheetView sheet = ActiveSheet;
-            int x = column < 0 ? 1 : VisibleColumns(sheet).First(c => c.Item1 == column).Item2.X + 1;
-            int y = row < 0 ? 1 : VisibleRows(sheet).First(r => r.Item1 == row).Item2.Y + 1;
-            return new Point(x, y);
-        }
-
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);

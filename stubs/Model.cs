@@ -214,11 +214,6 @@ namespace FarPoint.Win.Spread.Model
                 values[Key.Of(row, column)] = value;
         }
 
-        internal IEnumerable<long> StoredKeys
-        {
-            get { return values.Keys.ToList(); }
-        }
-
         private void CaptureBoundValues()
         {
             DataTable table = GetDataTable();
@@ -289,12 +284,6 @@ namespace FarPoint.Win.Spread.Model
             return conditionalFormats.Values.Any(l => l.Count > 0);
         }
 
-        internal List<ConditionalFormat> GetConditionalFormats(int row, int column)
-        {
-            List<ConditionalFormat> list;
-            return conditionalFormats.TryGetValue(Key.Of(row, column), out list) ? list : new List<ConditionalFormat>();
-        }
-
         internal void AddConditionalFormat(int row, int column, ConditionalFormat format)
         {
             long key = Key.Of(row, column);
@@ -303,22 +292,21 @@ namespace FarPoint.Win.Spread.Model
             conditionalFormats[key].Add(format);
         }
 
-        /// <summary>Clears the formats of a cell; -1 for the row or column clears a whole column or row, both -1 the sheet.</summary>
-        internal void ClearConditionalFormats(int row, int column)
+        /// <summary>Clears the formats of a cell (-1 for the row or column clears a whole column or row, both -1 the sheet) and returns those it removed.</summary>
+        internal Dictionary<long, List<ConditionalFormat>> ClearConditionalFormats(int row, int column)
         {
-            foreach (long key in conditionalFormats.Keys.ToList())
-                if ((row == -1 || Key.Row(key) == row) && (column == -1 || Key.Column(key) == column))
-                    conditionalFormats.Remove(key);
+            var removed = conditionalFormats.Where(p => (row == -1 || Key.Row(p.Key) == row) && (column == -1 || Key.Column(p.Key) == column))
+                .ToDictionary(p => p.Key, p => p.Value);
+            foreach (long key in removed.Keys)
+                conditionalFormats.Remove(key);
+            return removed;
         }
 
-        internal Dictionary<long, List<ConditionalFormat>> ConditionalFormatsCopy()
-        {
-            return conditionalFormats.ToDictionary(p => p.Key, p => new List<ConditionalFormat>(p.Value));
-        }
-
+        /// <summary>Puts back the formats of the cells that a clear removed.</summary>
         internal void RestoreConditionalFormats(Dictionary<long, List<ConditionalFormat>> saved)
         {
-            conditionalFormats = saved;
+            foreach (var cell in saved)
+                conditionalFormats[cell.Key] = cell.Value;
         }
     }
 

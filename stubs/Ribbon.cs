@@ -45,7 +45,7 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
         void OnExecuteCommand(object sender, ExecuteCommandEventArgs e);
     }
 
-    /// <summary>The form that hosts a ribbon; it passes the designer's notices on as an event.</summary>
+    /// <summary>The form that hosts a ribbon; the designer's notices reach it and are dropped.</summary>
     public class RibbonForm : Form, IRibbonForm
     {
         public RibbonForm()
@@ -53,12 +53,7 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
             StartPosition = FormStartPosition.Manual;
         }
 
-        public event EventHandler<ExecuteCommandEventArgs> CommandNotified;
-
-        public void OnExecuteCommand(object sender, ExecuteCommandEventArgs e)
-        {
-            CommandNotified?.Invoke(sender, e);
-        }
+        public void OnExecuteCommand(object sender, ExecuteCommandEventArgs e) { }
     }
 
     public class Icon
@@ -290,9 +285,11 @@ namespace GrapeCity.Spreadsheet.WinForms.Ribbon
             Tabs.Add(tab);
         }
 
+        /// <summary>Rebuilds the menus and refreshes the items' state for the current selection, as a cell state change does.</summary>
         public void RefreshState(bool rebuild)
         {
             BuildMenu();
+            NotifyStateChange(new CellStateEventArgs());
         }
 
         public void NotifyStateChange(StateEventArgs e)

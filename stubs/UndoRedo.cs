@@ -91,57 +91,13 @@ namespace FarPoint.Win.Spread.UndoRedo
         public override string ToString() { return command.ToString(); }
     }
 
-    public class ColumnResizeUndoAction : UndoAction
-    {
-        private readonly SheetView sheet;
-        private readonly int column;
-        private readonly float width;
-        private float oldWidth;
+    /// <summary>A column width change; the designer only tells it apart by its type.</summary>
+    public abstract class ColumnResizeUndoAction : UndoAction { }
 
-        public ColumnResizeUndoAction(SheetView sheet, int column, float width)
-        {
-            this.sheet = sheet;
-            this.column = column;
-            this.width = width;
-        }
+    /// <summary>A row height change; the designer only tells it apart by its type.</summary>
+    public abstract class RowResizeUndoAction : UndoAction { }
 
-        public override bool PerformUndoAction(object sender)
-        {
-            oldWidth = sheet.GetColumnWidth(column);
-            sheet.SetColumnWidth(column, width);
-            return true;
-        }
-
-        public override bool Undo(object sender) { sheet.SetColumnWidth(column, oldWidth); return true; }
-        public override string ToString() { return "Column Width"; }
-    }
-
-    public class RowResizeUndoAction : UndoAction
-    {
-        private readonly SheetView sheet;
-        private readonly int row;
-        private readonly float height;
-        private float oldHeight;
-
-        public RowResizeUndoAction(SheetView sheet, int row, float height)
-        {
-            this.sheet = sheet;
-            this.row = row;
-            this.height = height;
-        }
-
-        public override bool PerformUndoAction(object sender)
-        {
-            oldHeight = sheet.GetRowHeight(row);
-            sheet.SetRowHeight(row, height);
-            return true;
-        }
-
-        public override bool Undo(object sender) { sheet.SetRowHeight(row, oldHeight); return true; }
-        public override string ToString() { return "Row Height"; }
-    }
-
-    /// <summary>Clears the old conditional formats in ranges; undo puts them back.</summary>
+    /// <summary>Clears the old conditional formats in ranges; undo puts back those it cleared.</summary>
     public class ClearConditionalFormatUndoAction : UndoAction
     {
         private readonly SheetView sheet;
@@ -159,21 +115,27 @@ namespace FarPoint.Win.Spread.UndoRedo
         public override bool PerformUndoAction(object sender)
         {
             if (Model == null) return false;
-            saved = Model.ConditionalFormatsCopy();
+            saved = new Dictionary<long, List<ConditionalFormat>>();
             foreach (CellRange r in ranges)
             {
                 if (r.Row == -1 || r.Column == -1)
                 {
                     int count = r.Row == -1 ? (r.Column == -1 ? 1 : r.ColumnCount) : r.RowCount;
                     for (int i = 0; i < count; i++)
-                        sheet.ClearConditionalFormats(r.Row == -1 ? -1 : r.Row + i, r.Column == -1 ? -1 : r.Column + i);
+                        Clear(r.Row == -1 ? -1 : r.Row + i, r.Column == -1 ? -1 : r.Column + i);
                 }
                 else
                     for (int row = r.Row; row < r.Row + r.RowCount; row++)
                         for (int column = r.Column; column < r.Column + r.ColumnCount; column++)
-                            sheet.ClearConditionalFormats(row, column);
+                            Clear(row, column);
             }
             return true;
+        }
+
+        private void Clear(int row, int column)
+        {
+            foreach (var cleared in Model.ClearConditionalFormats(row, column))
+                saved[cleared.Key] = cleared.Value;
         }
 
         public override bool Undo(object sender)

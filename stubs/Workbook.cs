@@ -9,13 +9,13 @@ using FarPoint.Win.Spread.Model;
 namespace GrapeCity.Spreadsheet
 {
     [Flags]
-    public enum CalcFeatures { None = 0, DynamicArrayFormulas = 1, ReserveFormulaWhiteSpaces = 2, FormulaNames = 4 }
+    public enum CalcFeatures { DynamicArrayFormulas = 1, ReserveFormulaWhiteSpaces = 2 }
 
     [Flags]
-    public enum ManipulationOptions { None = 0, Data = 1, Formatting = 2, All = 3 }
+    public enum ManipulationOptions { Data = 1, Formatting = 2 }
 
     [Flags]
-    public enum DefaultBehaviors { None = 0, Excel = 1 }
+    public enum DefaultBehaviors { }
 
     public class WorkbookFeatures
     {
@@ -82,7 +82,6 @@ namespace GrapeCity.Spreadsheet
         IWorksheet IWorkbook.ActiveSheet { get { return ActiveSheet; } }
         int IWorksheets.Count { get { return spread.Sheets.Count; } }
         IWorksheet IWorksheets.this[int index] { get { return spread.Sheets[index].AsWorksheet(); } }
-        internal FpSpread Spread { get { return spread; } }
     }
 
     public class HeaderArea
@@ -201,7 +200,7 @@ namespace GrapeCity.Spreadsheet
 
 namespace GrapeCity.Spreadsheet.Drawing
 {
-    public enum ShapeType { Shape, Picture, Chart }
+    public enum ShapeType { Chart = 2 }
 
     public class ShapeEventArgs : EventArgs { }
 
@@ -281,7 +280,7 @@ namespace GrapeCity.Spreadsheet.Commands
 
 namespace GrapeCity.Spreadsheet.UI
 {
-    public enum StateType { None, Cell, Worksheet, Workbook, Shape, User, All }
+    public enum StateType { Cell = 1, Worksheet, Workbook, Shape, User, All }
 
     public interface IStateChangedSupport
     {
@@ -340,11 +339,6 @@ namespace GrapeCity.Spreadsheet.UI
         public void OnStateChanged(StateEventArgs e)
         {
             StateChanged?.Invoke(this, e);
-        }
-
-        public void OnShapeChanged(object sheet, Drawing.ShapeEventArgs e)
-        {
-            ShapeChanged?.Invoke(sheet, e);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using FarPoint.Win.Spread;
@@ -13,35 +12,6 @@ using Xunit;
 
 public class ContextMenuTests
 {
-    static ContextMenuStrip RightClick(FpSpread s, int row, int column)
-    {
-        TestUtil.Click(s, s.GetCellLocation(row, column), MouseButtons.Right);
-        return s.ContextMenuStrip;
-    }
-
-    /// <summary>Right-clicks a cell and clicks the item at the end of a path through the menu's submenus.</summary>
-    static void Click(FpSpread s, int row, int column, params string[] path)
-    {
-        ContextMenuStrip menu = RightClick(s, row, column);
-        ToolStrip strip = menu;
-        ToolStripItem item = null;
-        foreach (string name in path)
-        {
-            if (item is ToolStripMenuItem parent)
-            {
-                parent.ShowDropDown();
-                strip = parent.DropDown;
-            }
-            item = strip.Items[name];
-        }
-        // The mouse, not PerformClick: under Mono PerformClick does not raise the strip's ItemClicked.
-        var e = new MouseEventArgs(MouseButtons.Left, 1, item.Bounds.X + 2, item.Bounds.Y + 2, 0);
-        TestUtil.Call(strip, "OnMouseMove", e);
-        TestUtil.Call(strip, "OnMouseUp", e);
-        menu.Close();
-        Application.DoEvents();
-    }
-
     static string Text(CellRange r) { return r.Row + "," + r.Column + "," + r.RowCount + "," + r.ColumnCount; }
 
     static string Selections(SheetView sheet) { return string.Join(" ", sheet.GetSelections().Select(Text)); }
@@ -57,28 +27,31 @@ public class ContextMenuTests
     [Fact]
     public void J27_SelectAll()
     {
+        RegistrySettings.SaveSetting("ShowPropertyGrid", "True");
         Form f = TestUtil.Open(null, out Designer d);
         FpSpread book = TestUtil.Book(d);
         SheetView sheet = book.ActiveSheet;
-        sheet.Cells[1, 1].Value = 5;
-        sheet.Cells[2, 3].Value = "x";
+        sheet.Cells[0, 0].Value = "a";
+        sheet.Cells[1, 2].Value = 5;
+        sheet.Cells[3, 1].Value = "x";
+        TestUtil.Get<ComboBox>(d, "cboSelect").SelectedIndex = 2;
 
-        Click(book, 0, 0, "ContextMenu.SelectAll", "SelectAll.Sheet");
+        TestUtil.MenuClick(book, 0, 0, "ContextMenu.SelectAll", "SelectAll.Sheet");
         Assert.Equal("-1,-1,-1,-1", Selections(sheet));
         Assert.Equal("R-1C0:R-1C" + (sheet.ColumnCount - 1), TestUtil.Get<RibbonLabel>(d, "lblStatusSelectRange").Text);
 
-        Click(book, 1, 1, "ContextMenu.SelectAll", "SelectAll.Cells");
+        TestUtil.MenuClick(book, 1, 1, "ContextMenu.SelectAll", "SelectAll.Cells");
         Assert.Equal("0,0," + sheet.RowCount + "," + sheet.ColumnCount, Selections(sheet));
         Assert.Equal("Cells", Status(d));
 
-        Point p = book.GetCellLocation(1, -1);
-        TestUtil.Call(book, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0));
+        TestUtil.Click(book, TestUtil.CellPoint(book, 0, -1));
         Assert.Equal("Rows", Status(d));
-        Click(book, 0, 0, "ContextMenu.SelectAll", "SelectAll.Data");
-        Assert.Equal("1,1,1,1 2,3,1,1", Selections(sheet));
-        Assert.Equal("Cells", Status(d));
+        TestUtil.MenuClick(book, 0, 0, "ContextMenu.SelectAll", "SelectAll.Data");
+        Assert.Equal("0,0,1,1 1,2,1,1 3,1,1,1", Selections(sheet));
+        Assert.Equal("Cell 0,0,0,0; Cell 1,2,1,2; Cell 3,1,3,1", GridTests.Shown(d));
+        Assert.Equal(("Cells", "R0C0:R0C0"), (Status(d), TestUtil.Get<RibbonLabel>(d, "lblStatusSelectRange").Text));
         // The designer's items are added once to each rebuilt menu.
-        Assert.Single(RightClick(book, 0, 0).Items.Find("ContextMenu.SelectAll", false));
+        Assert.Single(TestUtil.RightClick(book, 0, 0).Items.Find("ContextMenu.SelectAll", false));
         book.ContextMenuStrip.Close();
         Close(f, d);
     }
@@ -92,12 +65,12 @@ public class ContextMenuTests
         sheet.Rows[2].Visible = false;
         sheet.Columns[1].Visible = false;
 
-        Click(book, 0, 0, "ShowAllHiddenColumnsRows");
+        TestUtil.MenuClick(book, 0, 0, "ShowAllHiddenColumnsRows");
         Assert.True(sheet.Rows[2].Visible && sheet.Columns[1].Visible);
         book.UndoManager.Undo();
         Assert.False(sheet.Rows[2].Visible || sheet.Columns[1].Visible);
         // The item shows only on the cells' own menu.
-        Assert.False(RightClick(book, -1, -1).Items["ShowAllHiddenColumnsRows"].Available);
+        Assert.False(TestUtil.RightClick(book, -1, -1).Items["ShowAllHiddenColumnsRows"].Available);
         book.ContextMenuStrip.Close();
         Close(f, d);
     }
@@ -110,23 +83,23 @@ public class ContextMenuTests
         SheetView sheet = book.ActiveSheet;
         TestUtil.Call(book, "SelectRange", new CellRange(1, 1, 2, 1), 1, 1);
 
-        Click(book, 1, 1, "ContextMenu.CellTypes", "CheckBoxCellType");
+        TestUtil.MenuClick(book, 1, 1, "ContextMenu.CellTypes", "CheckBoxCellType");
         Assert.IsType<CheckBoxCellType>(sheet.Cells[2, 1].CellType);
-        Click(book, 1, 1, "ContextMenu.CellTypes", "ButtonCellType");
-        Click(book, 1, 1, "ContextMenu.CellTypes", "GcTextBoxCellType");
+        TestUtil.MenuClick(book, 1, 1, "ContextMenu.CellTypes", "ButtonCellType");
+        TestUtil.MenuClick(book, 1, 1, "ContextMenu.CellTypes", "GcTextBoxCellType");
         Assert.IsType<CheckBoxCellType>(sheet.Cells[1, 1].CellType);
-        Click(book, 1, 1, "ContextMenu.CellTypes", "Clear");
+        TestUtil.MenuClick(book, 1, 1, "ContextMenu.CellTypes", "Clear");
         Assert.Null(sheet.Cells[1, 1].CellType);
         Assert.Null(sheet.Cells[2, 1].CellType);
 
         sheet.ColumnHeaderRowCount = 0;
         sheet.ColumnFooterRowCount = 1;
-        ContextMenuStrip menu = RightClick(book, 1, 1);
+        ContextMenuStrip menu = TestUtil.RightClick(book, 1, 1);
         Assert.False(menu.Items["Header"].Enabled);
         Assert.True(menu.Items["Footer"].Enabled);
         menu.Close();
         // On the row header's menu, Header follows the row header's columns.
-        Assert.True(RightClick(book, 1, -1).Items["Header"].Enabled);
+        Assert.True(TestUtil.RightClick(book, 1, -1).Items["Header"].Enabled);
         menu.Close();
         Close(f, d);
     }
@@ -142,17 +115,17 @@ public class ContextMenuTests
         book.ActiveSheet.Charts.Add(chart);
         book.ActiveWindowlessObject = chart;
 
-        RightClick(book, 0, 0).Close();
-        ContextMenuStrip menu = RightClick(book, 0, 0);
+        TestUtil.RightClick(book, 0, 0).Close();
+        ContextMenuStrip menu = TestUtil.RightClick(book, 0, 0);
         Assert.Equal(new[] { "FormatChart", "ChartDesigner" }, menu.Items.Cast<ToolStripItem>().Select(i => i.Name));
         menu.Close();
-        Assert.Equal(new[] { "Chart Designer - Chart1" }, Designers(() => Click(book, 0, 0, "ChartDesigner")));
+        Assert.Equal(new[] { "Chart Designer - Chart1" }, Designers(() => TestUtil.MenuClick(book, 0, 0, "ChartDesigner")));
 
         book.ActiveWindowlessObject = null;
         book.Features.EnhancedShapeEngine = true;
         var frame = new GraphicFrame { Type = ShapeType.Chart, Selected = true, GraphicObject = new GrapeCity.Spreadsheet.Charts.ChartObject { AssociatedObject = chart } };
         ((GrapeCity.Spreadsheet.Worksheet)book.ActiveSheet.AsWorksheet()).Drawing.Objects.Add(frame);
-        Assert.Equal(new[] { "Chart Designer - Chart1" }, Designers(() => Click(book, 0, 0, "ChartDesigner")));
+        Assert.Equal(new[] { "Chart Designer - Chart1" }, Designers(() => TestUtil.MenuClick(book, 0, 0, "ChartDesigner")));
         Close(f, d);
     }
 
@@ -164,7 +137,7 @@ public class ContextMenuTests
         var chart = new SpreadChart();
         book.ActiveSheet.Charts.Add(chart);
         book.ActiveWindowlessObject = chart;
-        ContextMenuStrip menu = RightClick(book, 0, 0);
+        ContextMenuStrip menu = TestUtil.RightClick(book, 0, 0);
         Assert.Equal(new[] { "FormatChart" }, menu.Items.Cast<ToolStripItem>().Select(i => i.Name));
         menu.Close();
         Close(f, d);

@@ -22,7 +22,7 @@ public class GridTests
         return TestUtil.Open(target, out d);
     }
 
-    static void Click(FpSpread s, int row, int col) { TestUtil.Click(s, s.GetCellLocation(row, col)); }
+    static void Click(FpSpread s, int row, int col) { TestUtil.Click(s, TestUtil.CellPoint(s, row, col)); }
 
     static string Status(Designer d)
     {
@@ -34,7 +34,7 @@ public class GridTests
     static ComboBox Combo(Designer d) { return TestUtil.Get<ComboBox>(d, "cboSelect"); }
 
     /// <summary>The grid's objects as "Type r,c,r2,c2" (the range of a wrapper).</summary>
-    static string Shown(Designer d)
+    internal static string Shown(Designer d)
     {
         return string.Join("; ", Grid(d).SelectedObjects.Select(o => o is StyledRange w
             ? $"{w.GetType().Name} {w.row},{w.column},{w.row2},{w.column2}" : o.GetType().Name));
@@ -162,6 +162,13 @@ public class GridTests
             TestUtil.Click(s, new Point(4 + 80 + 10, s.Height - 10));   // the second sheet's tab
             Assert.Equal(1, s.ActiveSheetIndex);
             Assert.Equal("Cells R0C0:R0C0 100%", Status(d));
+            // Select All > Cells on a 2 x 3 sheet that is one merged block shows its anchor cell
+            s.ActiveSheet.RowCount = 2;
+            s.ActiveSheet.ColumnCount = 3;
+            s.ActiveSheet.Cells[0, 0].RowSpan = 2;
+            s.ActiveSheet.Cells[0, 0].ColumnSpan = 3;
+            TestUtil.MenuClick(s, 1, 1, "ContextMenu.SelectAll", "SelectAll.Cells");
+            Assert.Equal("Cells R0C0:R0C0 100%", Status(d));
             Combo(d).SelectedIndex = 0;
             Assert.StartsWith("Spread ", Status(d));
             TestUtil.Call(d, "SetDirty", false);
@@ -184,7 +191,7 @@ public class GridTests
             Click(s, 3, 3);
             Assert.Equal("Cell 3,3,3,3", Shown(d));
             Combo(d).SelectedIndex = 0;
-            shape.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+            TestUtil.Get<MouseEventHandler>(shape, "MouseDown")?.Invoke(shape, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
             Assert.Equal(0, Combo(d).SelectedIndex);   // released: its clicks no longer pick the combo
 
             Combo(d).SelectedIndex = 2;

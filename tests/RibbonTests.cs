@@ -53,6 +53,14 @@ public class RibbonTests
         }
     }
 
+    // The old conditional formats of a sheet, "row,column:Operator Value1 Value2" a cell.
+    static string Rules(SheetView sheet)
+    {
+        var formats = TestUtil.Get<Dictionary<long, List<ConditionalFormat>>>(sheet.Models.Style, "conditionalFormats");
+        return string.Join("; ", formats.Where(p => p.Value.Count > 0).OrderBy(p => p.Key)
+            .Select(p => (p.Key >> 32) + "," + (int)p.Key + ":" + string.Join(" ", p.Value.Select(c => $"{c.Operator} {c.Value1} {c.Value2}".TrimEnd()))));
+    }
+
     static string SaveFile(LegacyBehaviors legacy, Action<SheetView> fill)
     {
         FpSpread s = Target(legacy, false);
@@ -129,10 +137,13 @@ public class RibbonTests
         Run(null, (d, r, b, f) =>
         {
             var engine = b.AsWorkbook().WorkbookSet.CalculationEngine;
-            engine.CalcFeatures = CalcFeatures.FormulaNames;
+            var seen = new List<CalcFeatures>();
             foreach (string n in new[] { "DynamicArray", "ReserveFormulaWhiteSpaces", "DynamicArray" })
+            {
                 r.PerformItemClick(Item(r, "Formulas", "CalculationEngine", n));
-            Assert.Equal(CalcFeatures.FormulaNames | CalcFeatures.ReserveFormulaWhiteSpaces, engine.CalcFeatures);
+                seen.Add(engine.CalcFeatures);
+            }
+            Assert.Equal("DynamicArrayFormulas; DynamicArrayFormulas, ReserveFormulaWhiteSpaces; ReserveFormulaWhiteSpaces", string.Join("; ", seen));
             Assert.True(TestUtil.Dirty(d));
         });
     }
@@ -151,12 +162,11 @@ public class RibbonTests
             var model = (DefaultSheetStyleModel)b.ActiveSheet.Models.Style;
             b.ActiveSheet.AddSelection(1, 1, 2, 1);
             AnswerForm(() => r.PerformItemClick(menu.Items["OldCfBetween"]), "ConditionalFormatDialog", x => { x.Controls["value1"].Text = "1"; x.Controls["value2"].Text = "9"; });
-            ConditionalFormat cf = model.GetConditionalFormats(2, 1).Single();
-            Assert.Equal((ComparisonOperator.Between, "1", "9", true), (cf.Operator, cf.Value1, cf.Value2, TestUtil.Dirty(d)));
+            Assert.Equal(("0,0:EqualTo; 1,1:Between 1 9; 2,1:Between 1 9", true), (Rules(b.ActiveSheet), TestUtil.Dirty(d)));
 
             r.PerformItemClick(menu.Items["OldCfClearRules"]);
             Assert.IsType<ClearConditionalFormatUndoAction>(b.UndoManager.UndoList[0]);
-            Assert.Equal((0, 1), (model.GetConditionalFormats(2, 1).Count, model.GetConditionalFormats(0, 0).Count));
+            Assert.Equal("0,0:EqualTo", Rules(b.ActiveSheet));
 
             b.AllowUndo = false;
             b.ActiveSheet.ClearSelection();
@@ -172,24 +182,38 @@ public class RibbonTests
     public void J17_UndoRedoLists()
     {
         var res = new ResourceManager(typeof(Designer));
+        RegistrySettings.SaveSetting("ShowAllConditionalFormat", "True");
+        string path = SaveFile(LegacyBehaviors.Style, s =>
+        {
+            for (int i = 0; i < 3; i++)
+                s.SetConditionalFormat(i, i, new ConditionalFormat { Operator = ComparisonOperator.IsTrue });
+            s.Rows[5].Visible = false;
+        });
         Run(null, (d, r, b, f) =>
         {
+            r.ExecuteCommand("Open", path);
             SheetView sheet = b.ActiveSheet;
             UndoManager undo = b.UndoManager;
-            foreach (UndoAction a in new UndoAction[] { new ColumnResizeUndoAction(sheet, 0, 100), new RowResizeUndoAction(sheet, 0, 50), new ColumnResizeUndoAction(sheet, 1, 30) })
-                undo.PerformUndoAction(a);
+            var menu = (RibbonMenu)r.Tabs["Home"].Groups["Styles"].Items["OldConditionalFormatting"];
+            r.PerformItemClick(menu.Items["OldCfClearRules"]);   // A1, the active cell
+            TestUtil.MenuClick(b, 0, 0, "ShowAllHiddenColumnsRows");
             var undoButton = (RibbonSplitButton)r.Qat.Items["Undo"];
             var redoButton = (RibbonSplitButton)r.Qat.Items["Redo"];
-            Assert.Equal(new[] { "Column Width", "Row Height", "Column Width" }, undoButton.Items.Take(3).Select(i => i.Text));
-            Assert.Equal(string.Format(res.GetString("QAT.Uno.ToolTip"), "Column Width"), undoButton.ToolTip);
+            Assert.Equal(new[] { "Unhide", "Clear Conditional Formats" }, undoButton.Items.Take(2).Select(i => i.Text));
+            Assert.Equal(string.Format(res.GetString("QAT.Uno.ToolTip"), "Unhide"), undoButton.ToolTip);
             Assert.Equal((false, res.GetString("QAT.CanNotRedo.ToolTip")), (redoButton.Enabled, redoButton.ToolTip));
 
+            // a rule added after the clear survives its undo
+            sheet.SetActiveCell(3, 3);
+            AnswerForm(() => r.PerformItemClick(menu.Items["OldCfBetween"]), "ConditionalFormatDialog", x => { x.Controls["value1"].Text = "1"; x.Controls["value2"].Text = "9"; });
             r.PerformItemClick(undoButton.Items[1]);
-            Assert.Single(undo.UndoList);
-            Assert.Equal(new[] { "Row Height", "Column Width" }, redoButton.Items.Take(2).Select(i => i.Text));
+            Assert.Equal("0,0:IsTrue; 1,1:IsTrue; 2,2:IsTrue; 3,3:Between 1 9", Rules(sheet));
+            Assert.False(sheet.Rows[5].Visible);
+            Assert.Equal((false, res.GetString("QAT.CanNotUndo.ToolTip")), (undoButton.Enabled, undoButton.ToolTip));
+            Assert.Equal(new[] { "Clear Conditional Formats", "Unhide" }, redoButton.Items.Take(2).Select(i => i.Text));
 
             r.PerformItemClick(redoButton.Items[1]);
-            Assert.Equal((3, false), (undo.UndoList.Count, redoButton.Enabled));
+            Assert.Equal((2, false, "1,1:IsTrue; 2,2:IsTrue; 3,3:Between 1 9"), (undo.UndoList.Count, redoButton.Enabled, Rules(sheet)));
         });
     }
 

@@ -54,6 +54,44 @@ internal static class TestUtil
         Application.DoEvents();
     }
 
+    /// <summary>A point inside a cell (-1 for a header), worked out from the sheet's visible widths and heights below 20 high column headers and beside 40 wide row headers.</summary>
+    public static Point CellPoint(FpSpread s, int row, int column)
+    {
+        SheetView sheet = s.ActiveSheet;
+        int x = 40 + Enumerable.Range(0, Math.Max(column, 0)).Where(c => sheet.Columns[c].Visible).Sum(c => (int)sheet.GetColumnWidth(c));
+        int y = 20 + Enumerable.Range(0, Math.Max(row, 0)).Where(r => sheet.Rows[r].Visible).Sum(r => (int)sheet.GetRowHeight(r));
+        return new Point(column < 0 ? 1 : x + 1, row < 0 ? 1 : y + 1);
+    }
+
+    public static ContextMenuStrip RightClick(FpSpread s, int row, int column)
+    {
+        Click(s, CellPoint(s, row, column), MouseButtons.Right);
+        return s.ContextMenuStrip;
+    }
+
+    /// <summary>Right-clicks a cell and clicks the item at the end of a path through the menu's submenus.</summary>
+    public static void MenuClick(FpSpread s, int row, int column, params string[] path)
+    {
+        ContextMenuStrip menu = RightClick(s, row, column);
+        ToolStrip strip = menu;
+        ToolStripItem item = null;
+        foreach (string name in path)
+        {
+            if (item is ToolStripMenuItem parent)
+            {
+                parent.ShowDropDown();
+                strip = parent.DropDown;
+            }
+            item = strip.Items[name];
+        }
+        // The mouse, not PerformClick: under Mono PerformClick does not raise the strip's ItemClicked.
+        var e = new MouseEventArgs(MouseButtons.Left, 1, item.Bounds.X + 2, item.Bounds.Y + 2, 0);
+        Call(strip, "OnMouseMove", e);
+        Call(strip, "OnMouseUp", e);
+        menu.Close();
+        Application.DoEvents();
+    }
+
     /// <summary>The grid's entry for a property, found by its label.</summary>
     public static GridItem GridItem(PropertyGrid g, string label)
     {

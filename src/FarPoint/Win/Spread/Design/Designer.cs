@@ -350,15 +350,14 @@ namespace FarPoint.Win.Spread.Design
 
                 if (this.propGrid.SelectedObject is Cell)
                 {
-                    // For cells, the range label changes only when both counts are real. The end
-                    // column comes from the raw range, not from the normalized one.
+                    // For cells, the range label changes only when both counts are real.
                     if (!(range.RowCount == -1 | range.ColumnCount == -1))
                     {
                         lblStatusSelectRange.Text = string.Format(
                                                                 common.rm.GetString("sbpRange.Text"),
                                                                 cr.Row, cr.Column,
                                                                 cr.Row + (cr.RowCount - 1),
-                                                                range.Column + (range.ColumnCount - 1));
+                                                                cr.Column + (cr.ColumnCount - 1));
                     }
                 }
                 else if (this.propGrid.SelectedObject is Column)
