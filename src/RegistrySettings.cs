@@ -24,29 +24,30 @@ internal static class RegistrySettings
             vb = app.OpenSubKey("VB and VBA Program Settings", true);
             if (vb == null)
             {
-                app.CreateSubKey("VB and VBA Program Settings");
+                app.CreateSubKey("VB and VBA Program Settings").Close();
                 vb = app.OpenSubKey("VB and VBA Program Settings", true);
             }
 
             fp = vb.OpenSubKey("FarPoint.Win.Spread.Design", true);
             if (fp == null)
             {
-                vb.CreateSubKey("FarPoint.Win.Spread.Design");
+                vb.CreateSubKey("FarPoint.Win.Spread.Design").Close();
                 fp = vb.OpenSubKey("FarPoint.Win.Spread.Design", true);
             }
 
             design = fp.OpenSubKey("Startup", true);
             if (design == null)
             {
-                fp.CreateSubKey("Startup");
+                fp.CreateSubKey("Startup").Close();
                 design = fp.OpenSubKey("Startup", true);
             }
         }
         catch { ;}
         finally
         {
-            // Only the intermediate keys are closed here. The Startup key is returned open, and
-            // the caller must close it.
+            // The Software key and the intermediate keys are closed here. The Startup key is
+            // returned open, and the caller must close it.
+            if (app != null) app.Close();
             if (vb != null) vb.Close();
             if(fp != null) fp.Close();
         }

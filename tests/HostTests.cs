@@ -127,6 +127,21 @@ public class HostTests : IDisposable
             Assert.Equal("b", t.Sheets[0].Cells[0, 0].Value);
             d.SetDirty(false);
         }
+
+        // Outside design mode a target with two sheets more than the book keeps them.
+        var plain = new FpSpread(LegacyBehaviors.None);
+        plain.Sheets.Count = 3;
+        using (Form f = TestUtil.Open(plain, out Designer d))
+        {
+            FpSpread b = TestUtil.Book(d);
+            b.Sheets.RemoveAt(2);
+            b.Sheets.RemoveAt(1);
+            b.Sheets[0].Cells[0, 0].Value = "c";
+            Assert.True(Run(d, "Apply", ItemKind.Second));
+            Assert.Equal("c", plain.Sheets[0].Cells[0, 0].Value);
+            Assert.Equal(3, plain.Sheets.Count);
+            d.SetDirty(false);
+        }
     }
 
     [Theory]

@@ -760,6 +760,7 @@ namespace FarPoint.Win.Spread.Design
                 errDlgInfo.GetProperty("Message").SetValue(dlg, exception.InnerException.Message, null);
             errDlgInfo.GetProperty("Details").SetValue(dlg, exception.ToString(), null);
             dlg.ShowDialog();
+            dlg.Dispose();
         }
 
         private void Shape_Changed(object sender, GrapeCity.Spreadsheet.Drawing.ShapeEventArgs e)
@@ -2668,8 +2669,8 @@ namespace FarPoint.Win.Spread.Design
             Hashtable groupSheets = null;
 
             // Everything from here to the finally block can swap data models on the book spread,
-            // so the finally block must put back every group model stored in groupSheets, even
-            // when the method returns false partway through.
+            // so the finally block must put back the emptied models and every group model stored
+            // in groupSheets, even when the method returns false partway through.
             try
             {
                 bookSpread.SuspendLayout();
@@ -2934,7 +2935,7 @@ namespace FarPoint.Win.Spread.Design
                 if (designsheet.Sheets.Count > dataSourceList.Count)
                 {
                     int i = 0;
-                    for (i = 1; i <= designsheet.Sheets.Count - dataSourceList.Count; i++)
+                    for (i = dataSourceList.Count; i < designsheet.Sheets.Count; i++)
                     {
                         dataSourceList.Add(null);
                     }
@@ -3014,33 +3015,33 @@ namespace FarPoint.Win.Spread.Design
                             designsheet.Sheets[n].SheetName = sheetNames[n];
                         }
                     }
-
-                    if ((bookSpread.Sheets != null))
-                    {
-                        bool protect = false;
-
-                        // here get back the origional sheets
-                        if (dstSheetModels != null)
-                        {
-                            SheetView dstSheet = null;
-
-                            // Each book sheet gets its cloned original model back, which undoes
-                            // the emptying done before the transfer. This assumes the book's sheet
-                            // count has not changed since dstSheetModels was built.
-                            for (int i = 0; i <= bookSpread.Sheets.Count - 1; i++)
-                            {
-                                dstSheet = bookSpread.Sheets[i];
-                                protect = dstSheet.Protect;
-                                dstSheet.Protect = false;
-                                dstSheet.Models.Data = dstSheetModels[i];
-                                dstSheet.Protect = protect;
-                            }
-                        }
-                    }
                 }
             }
             finally
             {
+                if ((bookSpread.Sheets != null))
+                {
+                    bool protect = false;
+
+                    // here get back the origional sheets
+                    if (dstSheetModels != null)
+                    {
+                        SheetView dstSheet = null;
+
+                        // Each book sheet gets its cloned original model back, which undoes
+                        // the emptying done before the transfer. This assumes the book's sheet
+                        // count has not changed since dstSheetModels was built.
+                        for (int i = 0; i <= bookSpread.Sheets.Count - 1; i++)
+                        {
+                            dstSheet = bookSpread.Sheets[i];
+                            protect = dstSheet.Protect;
+                            dstSheet.Protect = false;
+                            dstSheet.Models.Data = dstSheetModels[i];
+                            dstSheet.Protect = protect;
+                        }
+                    }
+                }
+
                 if (groupSheets != null)
                 {
                     for (int idx = 0; idx <= bookSpread.Sheets.Count - 1; idx++)
@@ -3053,6 +3054,7 @@ namespace FarPoint.Win.Spread.Design
                 }
 
                 bookSpread.ResumeLayout();
+                cbuf.Close();
             }
 
             if (designsheet.ActiveSheet != null)
@@ -3080,8 +3082,6 @@ namespace FarPoint.Win.Spread.Design
                     designsheet.RemoveViewport(-1, -1);
                 }
             }
-
-            cbuf.Close();
 
             // Chart context menus are re-registered with the designer host only after a full
             // apply. That is the only mode that replaces the target's charts.
@@ -3290,7 +3290,7 @@ namespace FarPoint.Win.Spread.Design
 
                     // A throwaway spread is bound to the same source to see the cell types and
                     // widths that automatic binding would produce. It is disposed at the end of
-                    // the sheet.
+                    // the sheet, or before a Cancel returns.
                     FpSpread tempBook = new FpSpread(bookSpread.LegacyBehaviors);
                     SheetView newSheetView = tempBook.AddNewSheetView(-1, null, -1, -1, true, false);
                     newSheetView.DataSource = sheetView.DataSource;
@@ -3369,6 +3369,8 @@ namespace FarPoint.Win.Spread.Design
                         }
                         else if (dr == DialogResult.Cancel)
                         {
+                            newSheetView.DataSource = null;
+                            tempBook.Dispose();
                             return true;
                         }
                     }
@@ -3438,6 +3440,8 @@ namespace FarPoint.Win.Spread.Design
                             }
                             else if (dr == DialogResult.Cancel)
                             {
+                                newSheetView.DataSource = null;
+                                tempBook.Dispose();
                                 return true;
                             }
                         }
