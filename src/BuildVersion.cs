@@ -68,7 +68,7 @@ enum BinaryOption
 
 enum ItemKind
 {
-	First, 
-	Second,
-	Third,
+	AllChanges, 
+	DataOnly,
+	FormatOnly,
 }

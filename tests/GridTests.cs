@@ -224,7 +224,7 @@ public class GridTests
         using (Form f = Open(target, out Designer d))
         {
             TestUtil.Book(d).ActiveSheet.Cells[0, 0].Value = "x";
-            Assert.True(d.RibbonControl.ExecuteCommand("Apply", ItemKind.Second));
+            Assert.True(d.RibbonControl.ExecuteCommand("Apply", ItemKind.DataOnly));
             Assert.Equal("x", ts.Cells[0, 0].Value);
             Assert.Equal(new[] { true }, during);
             Assert.False(free.Locked);

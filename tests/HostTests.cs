@@ -85,7 +85,7 @@ public class HostTests : IDisposable
             b.Sheets[0].SetActiveCell(5, 5);
             b.Sheets[1].SheetName = "Data";
             b.Features.RichText = true;
-            Run(d, "Apply", ItemKind.First);
+            Run(d, "Apply", ItemKind.AllChanges);
             Assert.Equal("b", t.Sheets[0].Cells[0, 0].Value);
             Assert.Equal(Color.Blue, t.Sheets[0].Cells[3, 3].ForeColor);
             Assert.Equal("Data", t.Sheets[1].SheetName);
@@ -111,7 +111,7 @@ public class HostTests : IDisposable
             b.Sheets[0].Cells[1, 1].BackColor = Color.Blue;
             b.Sheets[0].RowCount = 10;
             b.Sheets[1].SheetName = "Data";
-            Run(d, "Apply", ItemKind.Second);
+            Run(d, "Apply", ItemKind.DataOnly);
             Assert.Equal("b", t.Sheets[0].Cells[0, 0].Value);
             Assert.Null(t.Sheets[0].Cells[20, 0].Value);
             Assert.Equal(Color.Red, t.Sheets[0].Cells[1, 1].BackColor);
@@ -122,7 +122,7 @@ public class HostTests : IDisposable
             b.Sheets.RemoveAt(1);
             b.Sheets[0].SheetName = "Sheet2";
             b.Sheets[0].Cells[0, 0].Value = "c";
-            var shown = TestUtil.Answer(() => Run(d, "Apply", ItemKind.Second), DialogResult.OK);
+            var shown = TestUtil.Answer(() => Run(d, "Apply", ItemKind.DataOnly), DialogResult.OK);
             Assert.Equal("A sheet with this name already exists in the book.", shown.Single());
             Assert.Equal("b", t.Sheets[0].Cells[0, 0].Value);
             d.SetDirty(false);
@@ -137,7 +137,7 @@ public class HostTests : IDisposable
             b.Sheets.RemoveAt(2);
             b.Sheets.RemoveAt(1);
             b.Sheets[0].Cells[0, 0].Value = "c";
-            Assert.True(Run(d, "Apply", ItemKind.Second));
+            Assert.True(Run(d, "Apply", ItemKind.DataOnly));
             Assert.Equal("c", plain.Sheets[0].Cells[0, 0].Value);
             Assert.Equal(3, plain.Sheets.Count);
             d.SetDirty(false);
@@ -157,7 +157,7 @@ public class HostTests : IDisposable
             b.Sheets[0].Cells[1, 1].BackColor = Color.Blue;
             b.Sheets[1].Columns[3].ForeColor = Color.Green;
             b.Sheets[0].VerticalGridLine = new GridLine(Color.Black);
-            Run(d, "Apply", ItemKind.Third);
+            Run(d, "Apply", ItemKind.FormatOnly);
             Assert.Equal("a", t.Sheets[0].Cells[0, 0].Value);
             Assert.Equal(Color.Blue, t.Sheets[0].Cells[1, 1].BackColor);
             Assert.Equal(Color.Green, t.Sheets[1].Columns[3].ForeColor);
@@ -263,10 +263,10 @@ public class HostTests : IDisposable
             SheetView b = TestUtil.Book(d).Sheets[0];
             ds.Tables[0].Columns.Add("C");
             b.SheetName = "Bound";
-            var shown = TestUtil.Answer(() => Run(d, "Apply", ItemKind.First), DialogResult.Cancel);
+            var shown = TestUtil.Answer(() => Run(d, "Apply", ItemKind.AllChanges), DialogResult.Cancel);
             Assert.StartsWith("The auto-generated columns of sheet 0", shown.Single());
             Assert.Equal("Sheet1", t.Sheets[0].SheetName);
-            TestUtil.Answer(() => Run(d, "Apply", ItemKind.First), DialogResult.Yes);
+            TestUtil.Answer(() => Run(d, "Apply", ItemKind.AllChanges), DialogResult.Yes);
             Assert.Equal("Bound", t.Sheets[0].SheetName);
             Assert.False(t.Sheets[0].AutoGenerateColumns);
             Assert.Equal("B", ((IDataSourceSupport)t.Sheets[0].Models.Data).GetDataColumnName(1));
@@ -275,10 +275,10 @@ public class HostTests : IDisposable
             // A cell type set on a bound column asks about the automatic cell types.
             b.Columns[1].CellType = new NumberCellType();
             d.SetDirty(true);
-            shown = TestUtil.Answer(() => Run(d, "Apply", ItemKind.First), DialogResult.Cancel);
+            shown = TestUtil.Answer(() => Run(d, "Apply", ItemKind.AllChanges), DialogResult.Cancel);
             Assert.Equal("Bound: the automatic cell types were changed. Keep the changes?", shown.Single());
             Assert.Null(t.Sheets[0].Columns[1].CellType);
-            TestUtil.Answer(() => Run(d, "Apply", ItemKind.First), DialogResult.Yes);
+            TestUtil.Answer(() => Run(d, "Apply", ItemKind.AllChanges), DialogResult.Yes);
             Assert.IsType<NumberCellType>(t.Sheets[0].Columns[1].CellType);
             Assert.False(t.Sheets[0].DataAutoCellTypes);
         }
@@ -294,11 +294,11 @@ public class HostTests : IDisposable
             SheetView b = TestUtil.Book(d).Sheets[0];
             b.Cells[0, 0].Value = "b";
             d.SetDirty(true);
-            var shown = TestUtil.Answer(() => Run(d, "Apply", ItemKind.First), DialogResult.Cancel);
+            var shown = TestUtil.Answer(() => Run(d, "Apply", ItemKind.AllChanges), DialogResult.Cancel);
             Assert.StartsWith("Grouped sheets", shown.Single());
             Assert.Equal("a", t.Sheets[0].Cells[0, 0].Value);
             Assert.IsType<GroupDataModel>(b.Models.Data);
-            TestUtil.Answer(() => Run(d, "Apply", ItemKind.First), DialogResult.OK);
+            TestUtil.Answer(() => Run(d, "Apply", ItemKind.AllChanges), DialogResult.OK);
             Assert.Equal("b", t.Sheets[0].Cells[0, 0].Value);
             Assert.IsType<GroupDataModel>(b.Models.Data);
             Assert.False(Item(d, "Apply").Enabled);

@@ -438,7 +438,7 @@ namespace FarPoint.Win.Spread.Design
                     {
                         if (res == DialogResult.Yes)
                         {
-                            if (!ApplyChanged(ItemKind.First))
+                            if (!ApplyChanged(ItemKind.AllChanges))
                             {
                                 e.Cancel = true;
                             }
@@ -1885,7 +1885,7 @@ namespace FarPoint.Win.Spread.Design
                     int size = (int)Math.Round(FarPoint.Win.DPISupporting.DPIUtils.ScaleFactor * 32, MidpointRounding.AwayFromZero);
                     RibbonSplitButton apply = new RibbonSplitButton();
                     apply.Name = ApplyCommand;
-                    apply.CommandParameter = ItemKind.First;
+                    apply.CommandParameter = ItemKind.AllChanges;
                     apply.Text = rm.GetString("ApplicationMenu.LeftPaneItems.Apply.Text");
 
                     RibbonLabel applyChange = new RibbonLabel();
@@ -1893,17 +1893,17 @@ namespace FarPoint.Win.Spread.Design
                     RibbonButton applyAll = new RibbonButton();
                     applyAll.Name = "ApplyAllChanges";
                     applyAll.CommandName = ApplyCommand;
-                    applyAll.CommandParameter = ItemKind.First;
+                    applyAll.CommandParameter = ItemKind.AllChanges;
 
                     RibbonButton applyData = new RibbonButton();
                     applyData.Name = "ApplyDataOnly";
                     applyData.CommandName = ApplyCommand;
-                    applyData.CommandParameter = ItemKind.Second;
+                    applyData.CommandParameter = ItemKind.DataOnly;
 
                     RibbonButton applyFormat = new RibbonButton();
                     applyFormat.Name = "ApplyFormatOnly";
                     applyFormat.CommandName = ApplyCommand;
-                    applyFormat.CommandParameter = ItemKind.Third;
+                    applyFormat.CommandParameter = ItemKind.FormatOnly;
 
                     applyChange.Text = rm.GetString("ApplicationMenu.ApplyChangeTitle.Text");
                     applyAll.Text = rm.GetString("ApplicationMenu.ApplyAllChanges.Text");
@@ -2237,7 +2237,7 @@ namespace FarPoint.Win.Spread.Design
                     // dirty, since the target still differs.
                     if (ApplyChanged((ItemKind)e.Parameter))
                     {
-                        if ((ItemKind)e.Parameter != ItemKind.First)
+                        if ((ItemKind)e.Parameter != ItemKind.AllChanges)
                         {
                             break;
                         }
@@ -2247,7 +2247,7 @@ namespace FarPoint.Win.Spread.Design
 
                 case ApplyExitCommand:
                     e.Handled = true;
-                    if (ApplyChanged(ItemKind.First))
+                    if (ApplyChanged(ItemKind.AllChanges))
                     {
                         SetDirty(false);
                     }
@@ -2616,7 +2616,7 @@ namespace FarPoint.Win.Spread.Design
         /// Handles the Apply and Apply and Exit commands when Apply takes place.
         /// This method is called when changes are applied in the "Designer".
         /// </summary>
-        private bool ApplyChanged(ItemKind value)
+        private bool ApplyChanged(ItemKind applyKind)
         {
             FpSpread designsheet = designSpread;
 
@@ -2630,10 +2630,10 @@ namespace FarPoint.Win.Spread.Design
             int dstIdx = -1;
             int dstVw = -1;
 
-            // Applying data only (ItemKind.Second) refuses to run when a sheet that exists only on
+            // Applying data only (ItemKind.DataOnly) refuses to run when a sheet that exists only on
             // the target has a name the book spread already uses. Copying would then give two
             // sheets the same name.
-            if (value == ItemKind.Second)
+            if (applyKind == ItemKind.DataOnly)
             {
                 int i1 = designsheet.Sheets.Count;
                 int i2 = bookSpread.Sheets.Count;
@@ -2679,7 +2679,7 @@ namespace FarPoint.Win.Spread.Design
                 // Both spreads' data models are cloned first, and the book spread gets empty
                 // models of the same size, so the save and open below carry formatting but no
                 // data. The clones are restored once the transfer is done.
-                if (value == ItemKind.Third)
+                if (applyKind == ItemKind.FormatOnly)
                 {
                     if (!isExcelCompatable)
                     {
@@ -2853,7 +2853,7 @@ namespace FarPoint.Win.Spread.Design
 
                 if (isExcelCompatable)
                 {
-                    if (value == ItemKind.First)
+                    if (applyKind == ItemKind.AllChanges)
                     {
                         // Only apply all needs the whole workbook as an OOXML stream. Data-only
                         // and formatting-only apply copy cell ranges directly and never read cbuf.
@@ -2863,9 +2863,9 @@ namespace FarPoint.Win.Spread.Design
 
                     FpSpread source;
                     GrapeCity.Spreadsheet.IWorksheets sourceSheets;
-                    switch (value)
+                    switch (applyKind)
                     {
-                        case ItemKind.Second:
+                        case ItemKind.DataOnly:
                             source = bookSpread;
                             sourceSheets = source.AsWorkbook().Worksheets;
                             // Only sheets present on both sides are copied, and only the
@@ -2888,7 +2888,7 @@ namespace FarPoint.Win.Spread.Design
                             }
                             break;
 
-                        case ItemKind.Third:
+                        case ItemKind.FormatOnly:
                             source = bookSpread;
                             sourceSheets = source.AsWorkbook().Worksheets;
                             for (int i = 0, n = Math.Min(sourceSheets.Count, designsheet.Sheets.Count); i < n; i++)
@@ -2978,7 +2978,7 @@ namespace FarPoint.Win.Spread.Design
                     designsheet.Sheets[i].SerializeModels = System.Convert.ToBoolean(serialization[i]);
                 }
 
-                if (value == ItemKind.Third)
+                if (applyKind == ItemKind.FormatOnly)
                 {
                     if ((designsheet.Sheets != null) && origSheetModels != null)
                     {
@@ -3085,7 +3085,7 @@ namespace FarPoint.Win.Spread.Design
 
             // Chart context menus are re-registered with the designer host only after a full
             // apply. That is the only mode that replaces the target's charts.
-            if (value == ItemKind.First)
+            if (applyKind == ItemKind.AllChanges)
             {
                 RefreshDesignSpread();
             }
