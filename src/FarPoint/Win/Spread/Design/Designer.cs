@@ -511,7 +511,7 @@ namespace FarPoint.Win.Spread.Design
                 || bookSpread.ActiveSheet.GetVisibleColumnCount() == 0
                 || bookSpread.ActiveSheet.GetVisibleRowCount() == 0)
             {
-                cboSelect.SelectedIndex = 0;
+                cboSelect.SelectedIndex = (int)SelectedItem.Spread;
             }
             else
             {
@@ -874,16 +874,16 @@ namespace FarPoint.Win.Spread.Design
         private void propGrid_SelectedObjectsChanged(object sender, System.EventArgs e)
         {
             // The combo is synced only when it holds its three items, in the order Spread, Sheet,
-            // Selected item. Any other selected object picks index 2, and null clears the
+            // Selected item. Any other selected object picks Selected item, and null clears the
             // selection.
             if (cboSelect.Items.Count == 3)
             {
                 if (propGrid.SelectedObject is SheetView)
-                    cboSelect.SelectedIndex = 1;
+                    cboSelect.SelectedIndex = (int)SelectedItem.Sheet;
                 else if (propGrid.SelectedObject is FpSpread)
-                    cboSelect.SelectedIndex = 0;
+                    cboSelect.SelectedIndex = (int)SelectedItem.Spread;
                 else if (propGrid.SelectedObject != null)
-                    cboSelect.SelectedIndex = 2;
+                    cboSelect.SelectedIndex = (int)SelectedItem.SelectedItem;
                 else
                     cboSelect.SelectedIndex = -1;
             }
@@ -994,7 +994,7 @@ namespace FarPoint.Win.Spread.Design
                 this.cboSelect.Items.AddRange(new object[]
                     {resources.GetString("cboSelect.Items"), resources.GetString("cboSelect.Items1"),
                         resources.GetString("cboSelect.Items2")});
-                this.cboSelect.SelectedIndex = 2;
+                this.cboSelect.SelectedIndex = (int)SelectedItem.SelectedItem;
             }
         }
 
@@ -1037,7 +1037,7 @@ namespace FarPoint.Win.Spread.Design
                     }
                     else
                     {
-                        cboSelect.SelectedIndex = 0;
+                        cboSelect.SelectedIndex = (int)SelectedItem.Spread;
                     }
                     break;
 
@@ -1129,7 +1129,7 @@ namespace FarPoint.Win.Spread.Design
                     }
                     else
                     {
-                        cboSelect.SelectedIndex = 0;
+                        cboSelect.SelectedIndex = (int)SelectedItem.Spread;
                     }
                     break;
             }
@@ -4248,7 +4248,7 @@ namespace FarPoint.Win.Spread.Design
 
         private void SelectedShape_MouseDown(object sender, MouseEventArgs e)
         {
-            cboSelect.SelectedIndex = 2;
+            cboSelect.SelectedIndex = (int)SelectedItem.SelectedItem;
         }
 
         private void ElementWindowlessCallBack(object sender, EventArgs e)
