@@ -123,7 +123,7 @@ public class RibbonTests
             Assert.All(Prefs(r), i => Assert.True(i.Visible));
             Prefs(r).ToList().ForEach(r.PerformItemClick);
             Assert.Equal(both, b.DesignerBehaviors & both);
-            Assert.Equal((true, true, true, false), (TestUtil.Get<bool>(d, "ignoreApplySplitBars"),
+            Assert.Equal((true, true, true, false), (TestUtil.Get<bool>(d, "saveSplitBars"),
                 TestUtil.Get<SplitContainer>(d, "splitContainer1").Panel2Collapsed, TestUtil.Get<bool>(d, "showAllConditionWithFormat"), TestUtil.Dirty(d)));
         });
         Run(Target(LegacyBehaviors.Style, true), (d, r, b, f) =>

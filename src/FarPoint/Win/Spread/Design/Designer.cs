@@ -35,9 +35,9 @@ namespace FarPoint.Win.Spread.Design
 
         private Form form;
 
-        private bool ignoreApplySplitBars;
+        private bool saveSplitBars;
 
-        private bool ignoreDragFillSettings;
+        private bool allowDragFill;
 
         private bool showHiddenSheets;
 
@@ -60,9 +60,9 @@ namespace FarPoint.Win.Spread.Design
         private const string RES = "FarPoint.Win.Spread.Design.Resources.Images.";
         private const string SWITCH_DISABLE_NOTIFICATION = "Switch.System.Windows.Forms.AccessibleObject.NoClientNotifications";
 
-        private static MethodInfo _dbgetCellWrapper;
-        private static MethodInfo _dbgetColumnWrapper;
-        private static MethodInfo _dbgetRowWrapper;
+        private static MethodInfo cellWrapperGetter;
+        private static MethodInfo columnWrapperGetter;
+        private static MethodInfo rowWrapperGetter;
 
         private Dictionary<FarPoint.Win.Spread.Chart.SpreadChart, Tuple<string, ContextMenuStrip>> popupEntries;
 
@@ -468,7 +468,7 @@ namespace FarPoint.Win.Spread.Design
                 RegistrySettings.SaveSetting("ShowAllConditionalFormat", showAllConditionWithFormat.ToString());
                 RegistrySettings.SaveSetting("ShowHiddenSheets", ((bookSpread.DesignerBehaviors & DesignerBehaviors.ShowHiddenSheets) != 0).ToString());
                 RegistrySettings.SaveSetting("FormulaBar", ribbonBar.ShowFormulaBar.ToString());
-                RegistrySettings.SaveSetting("ApplySplitBars", ignoreApplySplitBars.ToString());
+                RegistrySettings.SaveSetting("ApplySplitBars", saveSplitBars.ToString());
                 RegistrySettings.SaveSetting("DesignerAllowDragFill", ((bookSpread.DesignerBehaviors & DesignerBehaviors.AllowDragFill) != 0).ToString());
             }
             catch (ArgumentException)
@@ -746,8 +746,8 @@ namespace FarPoint.Win.Spread.Design
         public void ShowPropertyGridException(Exception exception)
         {
             // show a dialog using reflection because the needed Protoype dialog is internal to framework
-            string resourcesName = "System.Windows.Forms.PropertyGridInternal.GridErrorDialog";
-            Type errDlgInfo = typeof(Form).Assembly.GetType(resourcesName);
+            string dialogTypeName = "System.Windows.Forms.PropertyGridInternal.GridErrorDialog";
+            Type errDlgInfo = typeof(Form).Assembly.GetType(dialogTypeName);
             // The dialog type is looked up by name and created through reflection. It must be
             // built around a PropertyGrid, here a throwaway one.
             Form dlg = (Form)errDlgInfo.GetConstructor(new Type[] { typeof(PropertyGrid) }).Invoke(new object[] { new PropertyGrid() });
@@ -785,14 +785,14 @@ namespace FarPoint.Win.Spread.Design
             ribbonBar.ShowFormulaBar = bool.Parse(RegistrySettings.LoadSetting("FormulaBar", "True"));
             ShowPropertyGrid = bool.Parse(RegistrySettings.LoadSetting("ShowPropertyGrid", "True"));
 
-            // Despite its name, ignoreDragFillSettings holds the saved AllowDragFill preference,
-            // and SetDesignerBehaviors turns drag fill on when it is true.
-            ignoreDragFillSettings = bool.Parse(RegistrySettings.LoadSetting("DesignerAllowDragFill", "False"));
+            // SetDesignerBehaviors turns drag fill on when the saved AllowDragFill preference is
+            // true.
+            allowDragFill = bool.Parse(RegistrySettings.LoadSetting("DesignerAllowDragFill", "False"));
             showAllConditionWithFormat = bool.Parse(RegistrySettings.LoadSetting("ShowAllConditionalFormat", "True"));
             showHiddenSheets = bool.Parse(RegistrySettings.LoadSetting("ShowHiddenSheets", "False"));
-            // ignoreApplySplitBars holds the "save split bar" preference. When it is true,
-            // viewport size changes mark the designer dirty and viewports are kept on apply.
-            ignoreApplySplitBars = bool.Parse(RegistrySettings.LoadSetting("ApplySplitBars", "False"));
+            // When the "save split bar" preference is true, viewport size changes mark the designer
+            // dirty and viewports are kept on apply.
+            saveSplitBars = bool.Parse(RegistrySettings.LoadSetting("ApplySplitBars", "False"));
 
             currentLegacyBehaviors = bookSpread.LegacyBehaviors;
             int top, left, height, width;
@@ -810,7 +810,7 @@ namespace FarPoint.Win.Spread.Design
             Rectangle setting = new Rectangle(left, top, width, height);
 
             Rectangle overallBounds = GetOverallScreenBounds();
-            PlaceDestkopWindow(setting, overallBounds);
+            PlaceDesktopWindow(setting, overallBounds);
 
             // The splitter distance is the container width minus the splitter and the saved
             // property grid width, but never less than the splitter width. For example, 1239 - (4
@@ -832,7 +832,7 @@ namespace FarPoint.Win.Spread.Design
             return overallBounds;
         }
 
-        private void PlaceDestkopWindow(Rectangle setting, Rectangle desktopScreenBounds)
+        private void PlaceDesktopWindow(Rectangle setting, Rectangle desktopScreenBounds)
         {
             int top = setting.Top;
             int left = setting.Left;
@@ -1043,10 +1043,9 @@ namespace FarPoint.Win.Spread.Design
 
                 case (int)SelectedItem.SelectedItem:
                     CellRange cr = null;
-                    // In spite of its name, legacyOneBaseIndex is true when no legacy style is in
-                    // effect. A whole-sheet selection is then shown as columns, and as the sheet
-                    // otherwise.
-                    bool legacyOneBaseIndex = (bookSpread.LegacyBehaviors & LegacyBehaviors.Style) == LegacyBehaviors.None;
+                    // When no legacy style is in effect, a whole-sheet selection is shown as
+                    // columns, and as the sheet otherwise.
+                    bool excelMode = (bookSpread.LegacyBehaviors & LegacyBehaviors.Style) == LegacyBehaviors.None;
                     if (currentSheetView != null)
                     {
                         if (flag)
@@ -1056,7 +1055,7 @@ namespace FarPoint.Win.Spread.Design
                                 cr = currentSheetView.GetSelection(currentSheetView.SelectionCount - 1);
                                 if (cr.Row == -1 && cr.Column == -1)
                                 {
-                                    if (!legacyOneBaseIndex)
+                                    if (!excelMode)
                                         SetPropertyGridSelectItem(SelectedItem.Sheet);
                                     else
                                         SetPropertyGridSelectItem(SelectedItem.SelectedItem, currentSheetView.Columns[cr.Column]);
@@ -1437,7 +1436,7 @@ namespace FarPoint.Win.Spread.Design
             if (designMode)
             {
                 beh |= DesignerBehaviors.DefineName;
-                if (ignoreDragFillSettings)
+                if (allowDragFill)
                     beh |= DesignerBehaviors.AllowDragFill;
                 if (showHiddenSheets)
                     beh |= DesignerBehaviors.ShowHiddenSheets;
@@ -1453,8 +1452,8 @@ namespace FarPoint.Win.Spread.Design
             {
                 bool designMode = designSpread != null && designSpread.Site != null && designSpread.Site.DesignMode;
 
-                SetToggleButtonCommandParameter(prefItems, AllowDragFillItem, ignoreDragFillSettings);
-                SetToggleButtonCommandParameter(prefItems, SaveSplitBarItem, ignoreApplySplitBars);
+                SetToggleButtonCommandParameter(prefItems, AllowDragFillItem, allowDragFill);
+                SetToggleButtonCommandParameter(prefItems, SaveSplitBarItem, saveSplitBars);
                 SetToggleButtonCommandParameter(prefItems, ShowPropertyGridItem, ShowPropertyGrid);
                 RibbonToggleButton cbTypeCondition = SetToggleButtonCommandParameter(prefItems, ShowAllTypeConditionalFormatItem, showAllConditionWithFormat);
                 // The old conditional format toggle is enabled only when a legacy style is in
@@ -1692,7 +1691,7 @@ namespace FarPoint.Win.Spread.Design
             }
             int range1 = 0;
             int range2 = 0;
-            CellRange currenRange = null;
+            CellRange currentRange = null;
             CellRangeType rangetype;
             Int32 rowCount;
             Int32 columnCount;
@@ -1700,7 +1699,7 @@ namespace FarPoint.Win.Spread.Design
             // convert seletions collection to conditonal formatting wrapper class and append it
             foreach (CellRange s in ranges)
             {
-                currenRange = s;
+                currentRange = s;
 
                 rowCount = -1;
                 columnCount = -1;
@@ -1710,37 +1709,37 @@ namespace FarPoint.Win.Spread.Design
                 rangetype = CellRangeType.RangeUnknown;
                 // A whole-sheet range is marked as zero by zero with an unknown type. It is
                 // cleared in one call using (-1, -1).
-                if (currenRange.Row == -1 && currenRange.Column == -1)
+                if (currentRange.Row == -1 && currentRange.Column == -1)
                 {
                     rowCount = 0;
                     columnCount = 0;
                 }
-                else if (currenRange.Row == -1 && currenRange.Column != -1)
+                else if (currentRange.Row == -1 && currentRange.Column != -1)
                 {
                     rangetype = CellRangeType.ColumnRange;
-                    c = Convert.ToInt32(currenRange.Column);
-                    columnCount = currenRange.ColumnCount;
+                    c = Convert.ToInt32(currentRange.Column);
+                    columnCount = currentRange.ColumnCount;
                 }
-                else if (currenRange.Row != -1 && currenRange.Column == -1)
+                else if (currentRange.Row != -1 && currentRange.Column == -1)
                 {
                     rangetype = CellRangeType.RowRange;
-                    r = Convert.ToInt32(currenRange.Row);
-                    rowCount = currenRange.RowCount;
+                    r = Convert.ToInt32(currentRange.Row);
+                    rowCount = currentRange.RowCount;
                 }
-                else if (currenRange.Row >= 0 && currenRange.Column >= 0)
+                else if (currentRange.Row >= 0 && currentRange.Column >= 0)
                 {
                     rangetype = CellRangeType.SheetRange;
-                    r = Convert.ToInt32(currenRange.Row);
-                    c = Convert.ToInt32(currenRange.Column);
-                    rowCount = currenRange.RowCount;
-                    columnCount = currenRange.ColumnCount;
+                    r = Convert.ToInt32(currentRange.Row);
+                    c = Convert.ToInt32(currentRange.Column);
+                    rowCount = currentRange.RowCount;
+                    columnCount = currentRange.ColumnCount;
                 }
 
                 if ((rowCount == 0 & columnCount == 0))
                 {
                     if (rangetype == CellRangeType.RangeUnknown)
                     {
-                        bookSpread.ActiveSheet.ClearConditionalFormats(currenRange.Row, currenRange.Column);
+                        bookSpread.ActiveSheet.ClearConditionalFormats(currentRange.Row, currentRange.Column);
                     }
                 }
                 else if ((rowCount > 0 & columnCount > 0))
@@ -1779,11 +1778,11 @@ namespace FarPoint.Win.Spread.Design
                         if (rangetype == CellRangeType.ColumnRange)
                         {
                             rr = -1;
-                            cc = Convert.ToInt32(currenRange.Column + range1);
+                            cc = Convert.ToInt32(currentRange.Column + range1);
                         }
                         else if (rangetype == CellRangeType.RowRange)
                         {
-                            rr = Convert.ToInt32(currenRange.Row + range1);
+                            rr = Convert.ToInt32(currentRange.Row + range1);
                             cc = -1;
                         }
                         bookSpread.ActiveSheet.ClearConditionalFormats(rr, cc);
@@ -2005,17 +2004,17 @@ namespace FarPoint.Win.Spread.Design
             float scaleFactorSettings = FarPoint.Win.DPISupporting.DPIUtils.ScaleFactor;
             int sizeSettings = (int)Math.Round(scaleFactorSettings * 32, MidpointRounding.AwayFromZero);
 
-            Icon groiup16x16 = Icon.FromImage(new Size(sizeSettings, sizeSettings), Color.Empty, FarPoint.Win.DPISupporting.DPIUtils.GetIcon(typeof(Designer).Assembly, RES + "Settings.ico", sizeSettings).ToBitmap());
+            Icon settingsIcon = Icon.FromImage(new Size(sizeSettings, sizeSettings), Color.Empty, FarPoint.Win.DPISupporting.DPIUtils.GetIcon(typeof(Designer).Assembly, RES + "Settings.ico", sizeSettings).ToBitmap());
 
             RibbonGroup grp = new RibbonGroup();
-            grp.IconSet.Add(groiup16x16);
+            grp.IconSet.Add(settingsIcon);
             grp.Name = "Designer";
             grp.Text = rm.GetString("Settings.Designer.Text");
 
             // Sub Menu
             RibbonMenu preferences = new RibbonMenu();
             preferences.Name = "Preferences";
-            preferences.IconSet.Add(groiup16x16);
+            preferences.IconSet.Add(settingsIcon);
             preferences.Text = rm.GetString("Settings.Designer.Preferences.Text");
             preferences.ToolTip = rm.GetString("Settings.Designer.Preferences.ToolTip");
             preferences.KeyTip = "P";
@@ -2264,7 +2263,7 @@ namespace FarPoint.Win.Spread.Design
                 case AllowDragFillItem:
                     e.Handled = true;
                     // The preference is stored and the behavior flag is changed in one step.
-                    if (ignoreDragFillSettings = Convert.ToBoolean(e.Parameter))
+                    if (allowDragFill = Convert.ToBoolean(e.Parameter))
                     {
                         book.DesignerBehaviors |= DesignerBehaviors.AllowDragFill;
                     }
@@ -2277,7 +2276,7 @@ namespace FarPoint.Win.Spread.Design
 
                 case SaveSplitBarItem:
                     e.Handled = true;
-                    ignoreApplySplitBars = Convert.ToBoolean(e.Parameter);
+                    saveSplitBars = Convert.ToBoolean(e.Parameter);
                     break;
 
                 case ShowPropertyGridItem:
@@ -2621,9 +2620,9 @@ namespace FarPoint.Win.Spread.Design
             FpSpread designsheet = designSpread;
 
             //This temporary value indicates when to potentially flash up the group warning dialog.
-            bool GroupDataModelWarning = designsheet.Site != null && designsheet.Site.DesignMode;
-            //This indicates if the underlying design sheet supports excel compatible print.
-            bool isExcelCompatable = (bookSpread.LegacyBehaviors & LegacyBehaviors.Style) == LegacyBehaviors.None;
+            bool groupDataModelWarning = designsheet.Site != null && designsheet.Site.DesignMode;
+            //This indicates if the book spread uses no legacy style and so goes through Excel files.
+            bool excelMode = (bookSpread.LegacyBehaviors & LegacyBehaviors.Style) == LegacyBehaviors.None;
             bool serializedTarget = false;
             System.Collections.ArrayList dataSourceList = new System.Collections.ArrayList();
             object[] serialization = null;
@@ -2635,12 +2634,12 @@ namespace FarPoint.Win.Spread.Design
             // sheets the same name.
             if (applyKind == ItemKind.DataOnly)
             {
-                int i1 = designsheet.Sheets.Count;
-                int i2 = bookSpread.Sheets.Count;
+                int targetSheetCount = designsheet.Sheets.Count;
+                int bookSheetCount = bookSpread.Sheets.Count;
 
-                if (i1 > i2)
+                if (targetSheetCount > bookSheetCount)
                 {
-                    for (int i = i2; i <= i1 - 1; i++)
+                    for (int i = bookSheetCount; i <= targetSheetCount - 1; i++)
                     {
                         if (bookSpread.Sheets.Find(designsheet.Sheets[i].SheetName) != null)
                         {
@@ -2681,7 +2680,7 @@ namespace FarPoint.Win.Spread.Design
                 // data. The clones are restored once the transfer is done.
                 if (applyKind == ItemKind.FormatOnly)
                 {
-                    if (!isExcelCompatable)
+                    if (!excelMode)
                     {
                         if (designsheet.Sheets != null && designsheet.Sheets.Count > 0)
                         {
@@ -2723,7 +2722,7 @@ namespace FarPoint.Win.Spread.Design
                         }
                     }
                 }
-                else if (GroupDataModelWarning)
+                else if (groupDataModelWarning)
                 {
                     bool warningGroup = false;
 
@@ -2769,38 +2768,38 @@ namespace FarPoint.Win.Spread.Design
                 }
 
                 // collect the data sets of the design spread
-                ArrayList DataSourceList = new ArrayList();
+                ArrayList designDataSets = new ArrayList();
                 // DataSets already bound on the design spread are collected so that a book sheet
                 // bound to a DataSet with the same DataSetName gets the original instance back,
                 // not the copy made when the designer opened.
-                if (GroupDataModelWarning)
+                if (groupDataModelWarning)
                 {
                     for (int srcIdx = 0; srcIdx <= designsheet.Sheets.Count - 1; srcIdx++)
                     {
                         if (designsheet.Sheets[srcIdx].DataSource != null)
                         {
                             if (designsheet.Sheets[srcIdx].DataSource is System.Data.DataSet)
-                                DataSourceList.Add(designsheet.Sheets[srcIdx].DataSource);
+                                designDataSets.Add(designsheet.Sheets[srcIdx].DataSource);
                         }
                     }
                 }
 
                 for (int idx = 0; idx <= bookSpread.Sheets.Count - 1; idx++)
                 {
-                    bool founded = false;
+                    bool found = false;
                     if (bookSpread.Sheets[idx].DataSource != null)
                     {
                         // check whether there are the dataset with same name
                         if (bookSpread.Sheets[idx].DataSource is System.Data.DataSet)
                         {
-                            foreach (var ds in DataSourceList)
+                            foreach (var ds in designDataSets)
                             {
                                 if (ds is System.Data.DataSet)
                                 {
                                     if (((System.Data.DataSet)ds).DataSetName == ((System.Data.DataSet)bookSpread.Sheets[idx].DataSource).DataSetName)
                                     {
                                         dataSourceList.Add(ds);
-                                        founded = true;
+                                        found = true;
                                         break;
                                     }
                                 }
@@ -2811,7 +2810,7 @@ namespace FarPoint.Win.Spread.Design
                     // Every book sheet adds exactly one entry, which may be null. Entries
                     // therefore line up with sheet indexes, and the loop below can index
                     // dataSourceList by sheet.
-                    if (!founded)
+                    if (!found)
                         dataSourceList.Add(bookSpread.Sheets[idx].DataSource);
                 }
 
@@ -2825,14 +2824,14 @@ namespace FarPoint.Win.Spread.Design
 
                 // Target sheets beyond the book's sheet count are removed from the end backwards,
                 // so removal does not shift the indexes still to be visited.
-                if (GroupDataModelWarning)
+                if (groupDataModelWarning)
                 {
                     // remove the design spread's sheets which do not exist in the book spread
-                    int isheetCount = designsheet.Sheets.Count;
-                    int isheetCount1 = bookSpread.Sheets.Count;
-                    if (isheetCount1 < isheetCount)
+                    int targetSheetCount = designsheet.Sheets.Count;
+                    int bookSheetCount = bookSpread.Sheets.Count;
+                    if (bookSheetCount < targetSheetCount)
                     {
-                        for (int idx = isheetCount - 1; idx >= isheetCount1; idx--)
+                        for (int idx = targetSheetCount - 1; idx >= bookSheetCount; idx--)
                             designsheet.Sheets.RemoveAt(idx);
                     }
                 }
@@ -2851,7 +2850,7 @@ namespace FarPoint.Win.Spread.Design
                     this.SetSpreadFeatures(this.bookSpread, this.designSpread, true);
                 }
 
-                if (isExcelCompatable)
+                if (excelMode)
                 {
                     if (applyKind == ItemKind.AllChanges)
                     {
@@ -2960,17 +2959,17 @@ namespace FarPoint.Win.Spread.Design
                     // Unlocked shapes are locked while DataSource and RowCount are reset, so the
                     // rebind cannot move or resize them. The same shapes are unlocked again right
                     // after.
-                    System.Collections.ArrayList chartList = null;
+                    System.Collections.ArrayList shapeList = null;
                     if (designsheet.Sheets[i].DataAllowAddNew)
                     {
-                        chartList = GetShapeList(designsheet.Sheets[i]);
+                        shapeList = GetShapeList(designsheet.Sheets[i]);
                     }
 
                     designsheet.Sheets[i].DataSource = dataSourceList[i];
                     designsheet.Sheets[i].RowCount = rowCount;
-                    if (designsheet.Sheets[i].DataAllowAddNew && chartList != null)
+                    if (designsheet.Sheets[i].DataAllowAddNew && shapeList != null)
                     {
-                        SetShapeList(chartList);
+                        SetShapeList(shapeList);
                     }
 
                     // Convert.ToBoolean(null) is false, so sheets added by padding the array get
@@ -3077,7 +3076,7 @@ namespace FarPoint.Win.Spread.Design
 
                 // Viewports are collapsed on the target unless the "save split bar" preference is
                 // on. This is the only place that preference affects the applied result.
-                if (!standAlone && !ignoreApplySplitBars)
+                if (!standAlone && !saveSplitBars)
                 {
                     designsheet.RemoveViewport(-1, -1);
                 }
@@ -3142,7 +3141,7 @@ namespace FarPoint.Win.Spread.Design
             // included, so SetShapeList will not unlock them.
             if (sheetView.DrawingContainer != null && sheetView.DrawingContainer.Count > 0)
             {
-                System.Collections.ArrayList chartList = new System.Collections.ArrayList();
+                System.Collections.ArrayList shapeList = new System.Collections.ArrayList();
                 int n = 0;
 
                 for (n = 0; n <= sheetView.DrawingContainer.Count - 1; n++)
@@ -3151,11 +3150,11 @@ namespace FarPoint.Win.Spread.Design
                     if (shape != null && !shape.Locked)
                     {
                         shape.Locked = true;
-                        chartList.Add(shape);
+                        shapeList.Add(shape);
                     }
                 }
 
-                return chartList;
+                return shapeList;
             }
 
             return null;
@@ -3195,13 +3194,13 @@ namespace FarPoint.Win.Spread.Design
         /// <summary>
         /// Unlocks the shapes that were locked by <see cref="GetShapeList"/>.
         /// </summary>
-        private void SetShapeList(System.Collections.ArrayList chartList)
+        private void SetShapeList(System.Collections.ArrayList shapeList)
         {
             int n = 0;
 
-            for (n = 0; n <= chartList.Count - 1; n++)
+            for (n = 0; n <= shapeList.Count - 1; n++)
             {
-                PSShape shape = (PSShape)chartList[n];
+                PSShape shape = (PSShape)shapeList[n];
                 if (shape != null && shape.Locked)
                 {
                     shape.Locked = false;
@@ -3297,7 +3296,7 @@ namespace FarPoint.Win.Spread.Design
                     newSheetView.DataMember = sheetView.DataMember;
 
                     FarPoint.Win.Spread.CellType.ICellType originalCellType = null;
-                    FarPoint.Win.Spread.CellType.ICellType targeteCellType = null;
+                    FarPoint.Win.Spread.CellType.ICellType targetCellType = null;
                     StyleInfo styleInfo1 = null;
                     StyleInfo styleInfo2 = null;
 
@@ -3325,18 +3324,18 @@ namespace FarPoint.Win.Spread.Design
 
                             if (styleInfo2 != null)
                             {
-                                targeteCellType = styleInfo2.CellType;
+                                targetCellType = styleInfo2.CellType;
                             }
                             else
                             {
-                                targeteCellType = null;
+                                targetCellType = null;
                             }
 
                             if (!isChanged && sheetView.DataAutoCellTypes)
                             {
-                                if (originalCellType != null || targeteCellType != null)
+                                if (originalCellType != null || targetCellType != null)
                                 {
-                                    if (originalCellType == null && targeteCellType != null || originalCellType != null && targeteCellType == null || originalCellType.GetType().FullName != targeteCellType.GetType().FullName)
+                                    if (originalCellType == null && targetCellType != null || originalCellType != null && targetCellType == null || originalCellType.GetType().FullName != targetCellType.GetType().FullName)
                                     {
                                         isChanged = true;
                                         break;
@@ -3401,16 +3400,16 @@ namespace FarPoint.Win.Spread.Design
 
                                     if (styleInfo2 != null)
                                     {
-                                        targeteCellType = styleInfo2.CellType;
+                                        targetCellType = styleInfo2.CellType;
                                     }
                                     else
                                     {
-                                        targeteCellType = null;
+                                        targetCellType = null;
                                     }
 
-                                    if (originalCellType != null || targeteCellType != null)
+                                    if (originalCellType != null || targetCellType != null)
                                     {
-                                        if (originalCellType == null && targeteCellType != null || originalCellType != null && targeteCellType == null || originalCellType.GetType().FullName != targeteCellType.GetType().FullName)
+                                        if (originalCellType == null && targetCellType != null || originalCellType != null && targetCellType == null || originalCellType.GetType().FullName != targetCellType.GetType().FullName)
                                         {
                                             styleInfo2.CellType = originalCellType;
                                             newSheetView.DataAutoCellTypes = true;
@@ -3483,9 +3482,9 @@ namespace FarPoint.Win.Spread.Design
             HandlersRemove();
             bookSpread.ColumnViewportWidthChanged += new ColumnViewportWidthChangedEventHandler(this.Design_ColumnWidthChanged);
             bookSpread.RowViewportHeightChanged += new RowViewportHeightChangedEventHandler(this.Design_RowHeightChanged);
-            bookSpread.UndoManager.ActionComplete += new FarPoint.Win.Spread.UndoRedo.UndoRedoEventHandler(this.UndoManager1_ActionComplete);
-            bookSpread.UndoManager.UndoComplete += new FarPoint.Win.Spread.UndoRedo.UndoRedoEventHandler(this.UndoManager1_ActionComplete);
-            bookSpread.UndoManager.RedoComplete += new FarPoint.Win.Spread.UndoRedo.UndoRedoEventHandler(this.UndoManager1_ActionComplete);
+            bookSpread.UndoManager.ActionComplete += new FarPoint.Win.Spread.UndoRedo.UndoRedoEventHandler(this.UndoManager_ActionComplete);
+            bookSpread.UndoManager.UndoComplete += new FarPoint.Win.Spread.UndoRedo.UndoRedoEventHandler(this.UndoManager_ActionComplete);
+            bookSpread.UndoManager.RedoComplete += new FarPoint.Win.Spread.UndoRedo.UndoRedoEventHandler(this.UndoManager_ActionComplete);
             UIManager uiManager = bookSpread.AsWorkbook().WorkbookSet.UIManager;
             uiManager.ShapeChanged += new EventHandler<GrapeCity.Spreadsheet.Drawing.ShapeEventArgs>(this.Shape_Changed);
             uiManager.StateChanged += new EventHandler<StateEventArgs>(UIManager_StateChanged);
@@ -4189,24 +4188,24 @@ namespace FarPoint.Win.Spread.Design
         /// </summary>
         private object GetColumnWrapper(Column column)
         {
-            if (_dbgetColumnWrapper == null)
-                _dbgetColumnWrapper = column.GetType().GetMethod("GetColumnWrapper", BindingFlags.Instance | BindingFlags.NonPublic);
-            return _dbgetColumnWrapper.Invoke(column, null);
+            if (columnWrapperGetter == null)
+                columnWrapperGetter = column.GetType().GetMethod("GetColumnWrapper", BindingFlags.Instance | BindingFlags.NonPublic);
+            return columnWrapperGetter.Invoke(column, null);
         }
 
         private object GetRowWrapper(Row row)
         {
-            if (_dbgetRowWrapper == null)
-                _dbgetRowWrapper = row.GetType().GetMethod("GetRowWrapper", BindingFlags.Instance | BindingFlags.NonPublic);
-            return _dbgetRowWrapper.Invoke(row, null);
+            if (rowWrapperGetter == null)
+                rowWrapperGetter = row.GetType().GetMethod("GetRowWrapper", BindingFlags.Instance | BindingFlags.NonPublic);
+            return rowWrapperGetter.Invoke(row, null);
         }
 
         internal static Cell GetCellWrapper(Cell cell)
         {
-            if (_dbgetCellWrapper == null)
-                _dbgetCellWrapper = cell.GetType().GetMethod("GetCellWrapper", BindingFlags.Instance | BindingFlags.NonPublic);
+            if (cellWrapperGetter == null)
+                cellWrapperGetter = cell.GetType().GetMethod("GetCellWrapper", BindingFlags.Instance | BindingFlags.NonPublic);
             // GetCellWrapper takes one argument, and it is passed as null here.
-            return (Cell)_dbgetCellWrapper.Invoke(cell, new object[1]);
+            return (Cell)cellWrapperGetter.Invoke(cell, new object[1]);
         }
 
         private void SelectShape(PSShape shape)
@@ -4286,9 +4285,9 @@ namespace FarPoint.Win.Spread.Design
         {
             bookSpread.ColumnViewportWidthChanged -= new ColumnViewportWidthChangedEventHandler(this.Design_ColumnWidthChanged);
             bookSpread.RowViewportHeightChanged -= new RowViewportHeightChangedEventHandler(this.Design_RowHeightChanged);
-            bookSpread.UndoManager.ActionComplete -= new FarPoint.Win.Spread.UndoRedo.UndoRedoEventHandler(this.UndoManager1_ActionComplete);
-            bookSpread.UndoManager.UndoComplete -= new FarPoint.Win.Spread.UndoRedo.UndoRedoEventHandler(this.UndoManager1_ActionComplete);
-            bookSpread.UndoManager.RedoComplete -= new FarPoint.Win.Spread.UndoRedo.UndoRedoEventHandler(this.UndoManager1_ActionComplete);
+            bookSpread.UndoManager.ActionComplete -= new FarPoint.Win.Spread.UndoRedo.UndoRedoEventHandler(this.UndoManager_ActionComplete);
+            bookSpread.UndoManager.UndoComplete -= new FarPoint.Win.Spread.UndoRedo.UndoRedoEventHandler(this.UndoManager_ActionComplete);
+            bookSpread.UndoManager.RedoComplete -= new FarPoint.Win.Spread.UndoRedo.UndoRedoEventHandler(this.UndoManager_ActionComplete);
             UIManager uiManager = bookSpread.AsWorkbook().WorkbookSet.UIManager;
             uiManager.ShapeChanged -= new EventHandler<GrapeCity.Spreadsheet.Drawing.ShapeEventArgs>(this.Shape_Changed);
             uiManager.StateChanged -= new EventHandler<StateEventArgs>(UIManager_StateChanged);
@@ -4399,7 +4398,7 @@ namespace FarPoint.Win.Spread.Design
             return false;
         }
 
-        private void UndoManager1_ActionComplete(object sender, UndoRedoEventArgs e)
+        private void UndoManager_ActionComplete(object sender, UndoRedoEventArgs e)
         {
             UpdateUndoRedoButtons();
             // Resizing rows or columns does not refresh the status, because the size handlers
@@ -4543,7 +4542,7 @@ namespace FarPoint.Win.Spread.Design
         {
             // Viewport size changes mark the designer dirty only when split bars are carried over
             // on apply.
-            if (ignoreApplySplitBars)
+            if (saveSplitBars)
             {
                 SetDirty(true);
             }
@@ -4551,7 +4550,7 @@ namespace FarPoint.Win.Spread.Design
 
         private void Design_ColumnWidthChanged(object sender, ColumnViewportWidthChangedEventArgs e)
         {
-            if (ignoreApplySplitBars)
+            if (saveSplitBars)
             {
                 SetDirty(true);
             }
@@ -4562,11 +4561,11 @@ namespace FarPoint.Win.Spread.Design
             FpSpread targetSpread = null;
             targetSpread = source;
             GrapeCity.Core.ChunkedMemoryStream cbuf = new GrapeCity.Core.ChunkedMemoryStream();
-            bool excelCompatablePrint = (targetSpread.LegacyBehaviors & LegacyBehaviors.Style) == LegacyBehaviors.None;
+            bool excelMode = (targetSpread.LegacyBehaviors & LegacyBehaviors.Style) == LegacyBehaviors.None;
             // A target with no legacy style goes through OOXML, and any other target through the
             // native format. ApplyChanged uses the same split, so what is loaded matches what is
             // written back.
-            if (excelCompatablePrint)
+            if (excelMode)
                 targetSpread.SaveExcel(cbuf, ExcelSaveFlags.UseOOXMLFormat | ExcelSaveFlags.Exchangeable | ExcelSaveFlags.DocumentCaching);
             else
                 targetSpread.Save(cbuf, false);
@@ -4577,56 +4576,56 @@ namespace FarPoint.Win.Spread.Design
             bookSpread.Sheets.Clear();
             // The Open command gets the stream, the format flag and the target's calc features in
             // one tuple. The calc features are applied to the loaded workbook.
-            var args = new Tuple<GrapeCity.Core.ChunkedMemoryStream, bool, GrapeCity.Spreadsheet.CalcFeatures>(cbuf, excelCompatablePrint, targetSpread.AsWorkbook().WorkbookSet.CalculationEngine.CalcFeatures);
+            var args = new Tuple<GrapeCity.Core.ChunkedMemoryStream, bool, GrapeCity.Spreadsheet.CalcFeatures>(cbuf, excelMode, targetSpread.AsWorkbook().WorkbookSet.CalculationEngine.CalcFeatures);
             ribbonBar.ExecuteCommand(BuiltInCommands.Open, args);
             bookSpread.Name = targetSpread.Name;
             bookSpread.AsWorkbook().WorkbookSet.DefaultBehaviors = targetSpread.AsWorkbook().WorkbookSet.DefaultBehaviors;
         }
 
-        private void SetSpreadFeatures(FpSpread our, FpSpread our1, bool fireShapesUpdated = false)
+        private void SetSpreadFeatures(FpSpread source, FpSpread target, bool fireShapesUpdated = false)
         {
             // copy the features of the first spread to the second one
-            if (our != null)
+            if (source != null)
             {
-                LegacyBehaviors oldlb = our1.LegacyBehaviors;
+                LegacyBehaviors oldBehaviors = target.LegacyBehaviors;
                 // LegacyBehaviors is copied first, and the old value is kept to detect a
                 // style-mode change.
-                our1.LegacyBehaviors = our.LegacyBehaviors;
+                target.LegacyBehaviors = source.LegacyBehaviors;
 
-                our1.Features.RichClipboard = our.Features.RichClipboard;
-                our1.Features.RichText = our.Features.RichText;
-                our1.Features.RichTextEdit = our.Features.RichTextEdit;
+                target.Features.RichClipboard = source.Features.RichClipboard;
+                target.Features.RichText = source.Features.RichText;
+                target.Features.RichTextEdit = source.Features.RichTextEdit;
 
-                our1.Features.EnhancedShapeEngine = our.Features.EnhancedShapeEngine;
+                target.Features.EnhancedShapeEngine = source.Features.EnhancedShapeEngine;
 
-                our1.Features.ExcelCompatibleKeyboardShortcuts = our.Features.ExcelCompatibleKeyboardShortcuts;
-                our1.Features.ExcelCompatiblePrinting = our.Features.ExcelCompatiblePrinting;
+                target.Features.ExcelCompatibleKeyboardShortcuts = source.Features.ExcelCompatibleKeyboardShortcuts;
+                target.Features.ExcelCompatiblePrinting = source.Features.ExcelCompatiblePrinting;
 
-                our1.Features.AutoCreateHyperlink = our.Features.AutoCreateHyperlink;
-                our1.Features.AutoExpandTable = our.Features.AutoExpandTable;
-                our1.Features.AutoCreateCalculatedTableColumns = our.Features.AutoCreateCalculatedTableColumns;
+                target.Features.AutoCreateHyperlink = source.Features.AutoCreateHyperlink;
+                target.Features.AutoExpandTable = source.Features.AutoExpandTable;
+                target.Features.AutoCreateCalculatedTableColumns = source.Features.AutoCreateCalculatedTableColumns;
 
-                our1.AsWorkbook().WorkbookSet.CalculationEngine.CalcFeatures = our.AsWorkbook().WorkbookSet.CalculationEngine.CalcFeatures;
+                target.AsWorkbook().WorkbookSet.CalculationEngine.CalcFeatures = source.AsWorkbook().WorkbookSet.CalculationEngine.CalcFeatures;
 
                 // The theme is assigned only when the names differ, so an unchanged theme is not
                 // applied again.
-                if (our1.AsWorkbook().Theme.Name != our.AsWorkbook().Theme.Name)
+                if (target.AsWorkbook().Theme.Name != source.AsWorkbook().Theme.Name)
                 {
-                    our1.AsWorkbook().Theme = our.AsWorkbook().Theme;
+                    target.AsWorkbook().Theme = source.AsWorkbook().Theme;
                 }
 
-                bool diffLegacyStyles = ((our1.LegacyBehaviors ^ oldlb) & LegacyBehaviors.Style) != LegacyBehaviors.None;
+                bool diffLegacyStyles = ((target.LegacyBehaviors ^ oldBehaviors) & LegacyBehaviors.Style) != LegacyBehaviors.None;
 
                 // Only when asked, and only if the style mode changed, a state event tells the
                 // target's UI manager that legacy styles changed.
                 if (fireShapesUpdated && diffLegacyStyles)
                 {
-                    UIManager uiManager = our1.AsWorkbook().WorkbookSet.UIManager;
+                    UIManager uiManager = target.AsWorkbook().WorkbookSet.UIManager;
                     if (uiManager != null)
                     {
-                        UserStateEventArgs a = new UserStateEventArgs();
-                        a.LegacyStyles = diffLegacyStyles;
-                        uiManager.OnStateChanged(a);
+                        UserStateEventArgs args = new UserStateEventArgs();
+                        args.LegacyStyles = diffLegacyStyles;
+                        uiManager.OnStateChanged(args);
                     }
                 }
             }
