@@ -24,11 +24,6 @@ namespace FarPoint.Win.Spread.Design
 	{
         #region Fields
 
-        /// <summary>
-        /// Not used by any code shown here.
-        /// </summary>
-        private const int MaxOfSelections = 2;
-
         private bool standAlone;
 
         private FpSpread designSpread;
@@ -118,7 +113,7 @@ namespace FarPoint.Win.Spread.Design
         public static Form SpreadDesigner(FpSpread spread)
         {
             Form f = RibbonBar.CreateRibbonForm();
-            Designer d = new Designer(f, spread);
+            new Designer(f, spread);
 
             return f;
         }
@@ -152,7 +147,6 @@ namespace FarPoint.Win.Spread.Design
             barDivider.SplitterMoved += barDivider_SplitterMoved;
             ribbonBar.SizeChanged += ribbonBar_SizeChanged;
 
-            System.Resources.ResourceManager rm = common._a();
             lblStatusState.Text = common.rm.GetString("lblStatusState.Text");
 
             // when designer is opened
@@ -402,8 +396,7 @@ namespace FarPoint.Win.Spread.Design
 
         private void Form_FormClosing(object sender, FormClosingEventArgs e)
         {
-            Type resources = typeof(Designer);
-            ResourceManager rm = new ResourceManager(resources);
+            ResourceManager rm = new ResourceManager(typeof(Designer));
 
             // Closing with unsaved changes prompts first. Standalone offers Save As, and a
             // targeted designer offers Apply. Cancel, a Save As that did not complete, or a failed
@@ -538,7 +531,6 @@ namespace FarPoint.Win.Spread.Design
 
         private void UpdateSelectionStatus()
         {
-            System.Resources.ResourceManager rm = common._a();
             if (ActiveSheet == null || ActiveSheet.RowCount == 0 || ActiveSheet.ColumnCount == 0)
             {
                 this.lblStatusSelectType.Text = common.rm.GetString("statusBar_SelectionSpread");
@@ -618,15 +610,12 @@ namespace FarPoint.Win.Spread.Design
 
         private void CollectCharts()
         {
-            FpSpread sheet = designSpread;
-            int j = 0;
-            int i = 0;
             this.popupEntries = new Dictionary<FarPoint.Win.Spread.Chart.SpreadChart, Tuple<string, ContextMenuStrip>>();
-            for (i = 0; i <= sheet.Sheets.Count - 1; i++)
+            for (int i = 0; i <= designSpread.Sheets.Count - 1; i++)
             {
-                for (j = 0; j <= sheet.Sheets[i].Charts.Count - 1; j++)
+                for (int j = 0; j <= designSpread.Sheets[i].Charts.Count - 1; j++)
                 {
-                    var menu = sheet.Sheets[i].Charts[j].ContextMenuStrip;
+                    var menu = designSpread.Sheets[i].Charts[j].ContextMenuStrip;
                     if (menu != null)
                     {
                         var tuple = new Tuple<string, ContextMenuStrip>(menu.Name, menu);
@@ -645,23 +634,18 @@ namespace FarPoint.Win.Spread.Design
         /// </summary>
         private void RefreshDesignSpread()
         {
-            FpSpread sheet = designSpread;
             bool isSite = (designSpread != null && designSpread.Site != null && designSpread.Site.DesignMode);
             System.ComponentModel.Design.IDesignerHost designerHost = null;
 
             if (isSite)
             {
-                designerHost = (System.ComponentModel.Design.IDesignerHost)sheet.Site.GetService(typeof(System.ComponentModel.Design.IDesignerHost));
+                designerHost = (System.ComponentModel.Design.IDesignerHost)designSpread.Site.GetService(typeof(System.ComponentModel.Design.IDesignerHost));
             }
 
-            int j = 0;
-            int i = 0;
-
-            for (i = 0; i <= sheet.Sheets.Count - 1; i++)
+            for (int i = 0; i <= designSpread.Sheets.Count - 1; i++)
             {
-                for (j = 0; j <= sheet.Sheets[i].Charts.Count - 1; j++)
+                for (int j = 0; j <= designSpread.Sheets[i].Charts.Count - 1; j++)
                 {
-                    FarPoint.Win.Spread.Chart.SpreadChart chartView = bookSpread.Sheets[i].Charts[j];
                     string containerName = "";
                     ContextMenuStrip cm = null;
 
@@ -671,11 +655,11 @@ namespace FarPoint.Win.Spread.Design
                         containerName = tuple.Item1;
                         cm = tuple.Item2;
 
-                        sheet.Sheets[i].Charts[j].ContextMenuStrip = cm;
+                        designSpread.Sheets[i].Charts[j].ContextMenuStrip = cm;
                     }
                     else
                     {
-                        cm = sheet.Sheets[i].Charts[j].ContextMenuStrip;
+                        cm = designSpread.Sheets[i].Charts[j].ContextMenuStrip;
                     }
 
                     if (cm != null)
@@ -766,7 +750,7 @@ namespace FarPoint.Win.Spread.Design
         private void Shape_Changed(object sender, GrapeCity.Spreadsheet.Drawing.ShapeEventArgs e)
         {
             // Shape changes on sheets other than the active one are ignored.
-            if (sender != (object)bookSpread.AsWorkbook().ActiveSheet)
+            if (sender != bookSpread.AsWorkbook().ActiveSheet)
             {
                 return;
             }
@@ -796,10 +780,10 @@ namespace FarPoint.Win.Spread.Design
 
             currentLegacyBehaviors = bookSpread.LegacyBehaviors;
             int top, left, height, width;
-            top = int.Parse(RegistrySettings.LoadSetting("Top", Convert.ToString(0)));
-            left = int.Parse(RegistrySettings.LoadSetting("Left", Convert.ToString(0)));
-            height = int.Parse(RegistrySettings.LoadSetting("Height", Convert.ToString(480)));
-            width = int.Parse(RegistrySettings.LoadSetting("Width", Convert.ToString(640)));
+            top = int.Parse(RegistrySettings.LoadSetting("Top", "0"));
+            left = int.Parse(RegistrySettings.LoadSetting("Left", "0"));
+            height = int.Parse(RegistrySettings.LoadSetting("Height", "480"));
+            width = int.Parse(RegistrySettings.LoadSetting("Width", "640"));
 
             // A negative saved size is replaced by the 640x480 default. A size of zero is kept.
             if (width < 0)  // Check the invalid value after setting user dpi.
@@ -816,7 +800,7 @@ namespace FarPoint.Win.Spread.Design
             // property grid width, but never less than the splitter width. For example, 1239 - (4
             // + 180) = 1055.
             splitContainer1.SplitterDistance = Math.Max(splitContainer1.SplitterWidth,
-                splitContainer1.Width - (splitContainer1.SplitterWidth + int.Parse(RegistrySettings.LoadSetting("PropGridWidth", Convert.ToString(180)))));
+                splitContainer1.Width - (splitContainer1.SplitterWidth + int.Parse(RegistrySettings.LoadSetting("PropGridWidth", "180"))));
         }
 
         private Rectangle GetOverallScreenBounds()
@@ -894,7 +878,7 @@ namespace FarPoint.Win.Spread.Design
             GridItem item = e.ChangedItem;
             if (item == null)
                 return;
-            switch (((MemberDescriptor)item.PropertyDescriptor).Name)
+            switch (item.PropertyDescriptor.Name)
             {
                 case "LegacyBehaviors":
                     // Toggling the Style or Shape legacy flag rebuilds the ribbon and the context
@@ -1341,7 +1325,7 @@ namespace FarPoint.Win.Spread.Design
             if (range.Row != -1 && range.RowCount != -1 && range.Column != -1 &&
                 range.ColumnCount != -1)
                 return GetCellWrapper(bookSpread.ActiveSheet.Cells[range.Row, range.Column,
-                    Convert.ToInt32(range.Row + range.RowCount) - 1, Convert.ToInt32(range.Column + range.ColumnCount) - 1]);
+                    range.Row + range.RowCount - 1, range.Column + range.ColumnCount - 1]);
 
             if (range.Row == -1 && range.RowCount == -1 && range.Column == -1 &&
                 range.ColumnCount == -1)
@@ -1358,7 +1342,7 @@ namespace FarPoint.Win.Spread.Design
             {
                 if (range.ColumnCount > 0)
                     return GetColumnWrapper(bookSpread.ActiveSheet.Columns[range.Column,
-                        Convert.ToInt32(range.Column + range.ColumnCount) - 1]);
+                        range.Column + range.ColumnCount - 1]);
                 else if (bookSpread.ActiveSheet.RowCount > 0)
                     return GetRowWrapper(bookSpread.ActiveSheet.Rows[0, bookSpread.ActiveSheet.RowCount - 1]);
             }
@@ -1367,7 +1351,7 @@ namespace FarPoint.Win.Spread.Design
             {
                 if (range.RowCount > 0)
                     return GetRowWrapper(bookSpread.ActiveSheet.Rows[range.Row,
-                        Convert.ToInt32(range.Row + range.RowCount) - 1]);
+                        range.Row + range.RowCount - 1]);
                 else if (bookSpread.ActiveSheet.ColumnCount > 0)
                     return GetColumnWrapper(bookSpread.ActiveSheet.Columns[0, bookSpread.ActiveSheet.ColumnCount - 1]);
             }
@@ -1689,18 +1673,13 @@ namespace FarPoint.Win.Spread.Design
                 bookSpread.ActiveSheet.ClearConditionalFormats(range.Row, range.Column);
                 return;
             }
-            int range1 = 0;
-            int range2 = 0;
-            CellRange currentRange = null;
             CellRangeType rangetype;
             Int32 rowCount;
             Int32 columnCount;
             int r, c;
             // convert seletions collection to conditonal formatting wrapper class and append it
-            foreach (CellRange s in ranges)
+            foreach (CellRange currentRange in ranges)
             {
-                currentRange = s;
-
                 rowCount = -1;
                 columnCount = -1;
                 r = 0;
@@ -1717,20 +1696,20 @@ namespace FarPoint.Win.Spread.Design
                 else if (currentRange.Row == -1 && currentRange.Column != -1)
                 {
                     rangetype = CellRangeType.ColumnRange;
-                    c = Convert.ToInt32(currentRange.Column);
+                    c = currentRange.Column;
                     columnCount = currentRange.ColumnCount;
                 }
                 else if (currentRange.Row != -1 && currentRange.Column == -1)
                 {
                     rangetype = CellRangeType.RowRange;
-                    r = Convert.ToInt32(currentRange.Row);
+                    r = currentRange.Row;
                     rowCount = currentRange.RowCount;
                 }
                 else if (currentRange.Row >= 0 && currentRange.Column >= 0)
                 {
                     rangetype = CellRangeType.SheetRange;
-                    r = Convert.ToInt32(currentRange.Row);
-                    c = Convert.ToInt32(currentRange.Column);
+                    r = currentRange.Row;
+                    c = currentRange.Column;
                     rowCount = currentRange.RowCount;
                     columnCount = currentRange.ColumnCount;
                 }
@@ -1744,15 +1723,15 @@ namespace FarPoint.Win.Spread.Design
                 }
                 else if ((rowCount > 0 & columnCount > 0))
                 {
-                    for (range1 = 0; range1 <= rowCount - 1; range1++)
+                    for (int rowOffset = 0; rowOffset <= rowCount - 1; rowOffset++)
                     {
-                        for (range2 = 0; range2 <= columnCount - 1; range2++)
+                        for (int columnOffset = 0; columnOffset <= columnCount - 1; columnOffset++)
                         {
                             if (rangetype == CellRangeType.SheetRange)
                             {
                                 bookSpread.ActiveSheet.ClearConditionalFormats(
-                                                             Convert.ToInt32(r + range1),
-                                                             Convert.ToInt32(c + range2));
+                                                             r + rowOffset,
+                                                             c + columnOffset);
                             }
                         }
                     }
@@ -1773,16 +1752,16 @@ namespace FarPoint.Win.Spread.Design
                         rangeMax = columnCount;
                     }
 
-                    for (range1 = 0; range1 <= rangeMax - 1; range1++)
+                    for (int offset = 0; offset <= rangeMax - 1; offset++)
                     {
                         if (rangetype == CellRangeType.ColumnRange)
                         {
                             rr = -1;
-                            cc = Convert.ToInt32(currentRange.Column + range1);
+                            cc = currentRange.Column + offset;
                         }
                         else if (rangetype == CellRangeType.RowRange)
                         {
-                            rr = Convert.ToInt32(currentRange.Row + range1);
+                            rr = currentRange.Row + offset;
                             cc = -1;
                         }
                         bookSpread.ActiveSheet.ClearConditionalFormats(rr, cc);
@@ -1819,8 +1798,7 @@ namespace FarPoint.Win.Spread.Design
 
             if (showSheetMenu)
             {
-                Type resources = typeof(Designer);
-                ResourceManager rm = new ResourceManager(resources);
+                ResourceManager rm = new ResourceManager(typeof(Designer));
                 // The menu is built only the first time it is needed, and only toggled after that.
                 if (cfTypes == null)
                 {
@@ -1870,7 +1848,6 @@ namespace FarPoint.Win.Spread.Design
 
             RibbonButton helpButton;
             Icon icon16x16 = null;
-            double scaleFactorHelpItem;
             int sizeHelpItem;
 
             if (!standAlone)
@@ -1948,8 +1925,7 @@ namespace FarPoint.Win.Spread.Design
             if (ribbonBar.ConfigToolBarHolder.Items[HelpCommand] != null)
                 return;
             helpButton = new RibbonButton();
-            scaleFactorHelpItem = (double)(FarPoint.Win.DPISupporting.DPIUtils.ScaleFactor * 16);
-            sizeHelpItem = (int)Math.Round(scaleFactorHelpItem, MidpointRounding.AwayFromZero);
+            sizeHelpItem = (int)Math.Round(FarPoint.Win.DPISupporting.DPIUtils.ScaleFactor * 16, MidpointRounding.AwayFromZero);
             icon16x16 = Icon.FromImage(new Size(sizeHelpItem, sizeHelpItem), Color.Empty, FarPoint.Win.DPISupporting.DPIUtils.GetIcon(typeof(Designer).Assembly, RES + "Help.ico", sizeHelpItem).ToBitmap());
             helpButton.IconSet.Add(icon16x16);
             helpButton.Name = HelpCommand;
@@ -2207,11 +2183,7 @@ namespace FarPoint.Win.Spread.Design
         /// </summary>
         private void RibbonBar_CommandExecuting(object sender, ExecuteCommandEventArgs e)
         {
-            FpSpread book = bookSpread;
-
-            string action;
-            action = e.CommandName;
-            switch (action)
+            switch (e.CommandName)
             {
                 case "SaveAs":
                     var fileName = e.Parameter as string;
@@ -2265,11 +2237,11 @@ namespace FarPoint.Win.Spread.Design
                     // The preference is stored and the behavior flag is changed in one step.
                     if (allowDragFill = Convert.ToBoolean(e.Parameter))
                     {
-                        book.DesignerBehaviors |= DesignerBehaviors.AllowDragFill;
+                        bookSpread.DesignerBehaviors |= DesignerBehaviors.AllowDragFill;
                     }
                     else
                     {
-                        book.DesignerBehaviors &= ~DesignerBehaviors.AllowDragFill;
+                        bookSpread.DesignerBehaviors &= ~DesignerBehaviors.AllowDragFill;
                     }
 
                     break;
@@ -2299,11 +2271,11 @@ namespace FarPoint.Win.Spread.Design
                         showHiddenSheets = Convert.ToBoolean(e.Parameter);
                         if (showHiddenSheets)
                         {
-                            book.DesignerBehaviors |= DesignerBehaviors.ShowHiddenSheets;
+                            bookSpread.DesignerBehaviors |= DesignerBehaviors.ShowHiddenSheets;
                         }
                         else
                         {
-                            book.DesignerBehaviors &= ~DesignerBehaviors.ShowHiddenSheets;
+                            bookSpread.DesignerBehaviors &= ~DesignerBehaviors.ShowHiddenSheets;
                         }
 
                         ChangeTreeComboItems();
@@ -2344,7 +2316,7 @@ namespace FarPoint.Win.Spread.Design
                 case nameof(BuiltInCommands.OpenRecentDocument):
                     // The legacy behaviors before opening are kept, so CommandExecuted can detect
                     // a style-mode change caused by the file.
-                    this.currentLegacyBehaviors = book.LegacyBehaviors;
+                    this.currentLegacyBehaviors = bookSpread.LegacyBehaviors;
                     break;
             }
         }
@@ -2354,10 +2326,9 @@ namespace FarPoint.Win.Spread.Design
         /// </summary>
         private void RibbonBar_CommandExecuted(object sender, ExecuteCommandEventArgs e)
         {
-            string action = e.CommandName;
             // Every command listed here leaves the workbook unchanged or handles its own state, so
             // it returns without marking the designer dirty.
-            switch (action)
+            switch (e.CommandName)
             {
                 case HelpCommand:
                 case "Copy":
@@ -2617,34 +2588,29 @@ namespace FarPoint.Win.Spread.Design
         /// </summary>
         private bool ApplyChanged(ItemKind applyKind)
         {
-            FpSpread designsheet = designSpread;
-
             //This temporary value indicates when to potentially flash up the group warning dialog.
-            bool groupDataModelWarning = designsheet.Site != null && designsheet.Site.DesignMode;
+            bool groupDataModelWarning = designSpread.Site != null && designSpread.Site.DesignMode;
             //This indicates if the book spread uses no legacy style and so goes through Excel files.
             bool excelMode = (bookSpread.LegacyBehaviors & LegacyBehaviors.Style) == LegacyBehaviors.None;
             bool serializedTarget = false;
             System.Collections.ArrayList dataSourceList = new System.Collections.ArrayList();
             object[] serialization = null;
-            int dstIdx = -1;
-            int dstVw = -1;
 
             // Applying data only (ItemKind.DataOnly) refuses to run when a sheet that exists only on
             // the target has a name the book spread already uses. Copying would then give two
             // sheets the same name.
             if (applyKind == ItemKind.DataOnly)
             {
-                int targetSheetCount = designsheet.Sheets.Count;
+                int targetSheetCount = designSpread.Sheets.Count;
                 int bookSheetCount = bookSpread.Sheets.Count;
 
                 if (targetSheetCount > bookSheetCount)
                 {
                     for (int i = bookSheetCount; i <= targetSheetCount - 1; i++)
                     {
-                        if (bookSpread.Sheets.Find(designsheet.Sheets[i].SheetName) != null)
+                        if (bookSpread.Sheets.Find(designSpread.Sheets[i].SheetName) != null)
                         {
-                            ResourceManager rm = common._a();
-                            MessageBox.Show(rm.GetString("DuplicatedSheetName"), bookSpread.MessageBoxCaption, MessageBoxButtons.OK);
+                            MessageBox.Show(common.rm.GetString("DuplicatedSheetName"), bookSpread.MessageBoxCaption, MessageBoxButtons.OK);
                             return false;
                         }
                     }
@@ -2682,13 +2648,13 @@ namespace FarPoint.Win.Spread.Design
                 {
                     if (!excelMode)
                     {
-                        if (designsheet.Sheets != null && designsheet.Sheets.Count > 0)
+                        if (designSpread.Sheets != null && designSpread.Sheets.Count > 0)
                         {
-                            origSheetModels = new FarPoint.Win.Spread.Model.ISheetDataModel[designsheet.Sheets.Count];
+                            origSheetModels = new FarPoint.Win.Spread.Model.ISheetDataModel[designSpread.Sheets.Count];
 
-                            for (int srcIdx = 0; srcIdx <= designsheet.Sheets.Count - 1; srcIdx++)
+                            for (int srcIdx = 0; srcIdx <= designSpread.Sheets.Count - 1; srcIdx++)
                             {
-                                origSheetModels[srcIdx] = designsheet.Sheets[srcIdx].Models.Data;
+                                origSheetModels[srcIdx] = designSpread.Sheets[srcIdx].Models.Data;
 
                                 // Only the default and group data models are cloned, because the
                                 // clone goes through binary serialization of BaseSheetDataModel.
@@ -2744,10 +2710,9 @@ namespace FarPoint.Win.Spread.Design
 
                     if (warningGroup)
                     {
-                        ResourceManager rm = common._a();
                         // If the user cancels the group warning, the method returns here. The
                         // finally block still puts the group models back.
-                        if (MessageBox.Show(rm.GetString("GroupWarning"), bookSpread.MessageBoxCaption, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.Cancel)
+                        if (MessageBox.Show(common.rm.GetString("GroupWarning"), bookSpread.MessageBoxCaption, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.Cancel)
                         {
                             return false;
                         }
@@ -2774,12 +2739,12 @@ namespace FarPoint.Win.Spread.Design
                 // not the copy made when the designer opened.
                 if (groupDataModelWarning)
                 {
-                    for (int srcIdx = 0; srcIdx <= designsheet.Sheets.Count - 1; srcIdx++)
+                    for (int srcIdx = 0; srcIdx <= designSpread.Sheets.Count - 1; srcIdx++)
                     {
-                        if (designsheet.Sheets[srcIdx].DataSource != null)
+                        if (designSpread.Sheets[srcIdx].DataSource != null)
                         {
-                            if (designsheet.Sheets[srcIdx].DataSource is System.Data.DataSet)
-                                designDataSets.Add(designsheet.Sheets[srcIdx].DataSource);
+                            if (designSpread.Sheets[srcIdx].DataSource is System.Data.DataSet)
+                                designDataSets.Add(designSpread.Sheets[srcIdx].DataSource);
                         }
                     }
                 }
@@ -2827,20 +2792,19 @@ namespace FarPoint.Win.Spread.Design
                 if (groupDataModelWarning)
                 {
                     // remove the design spread's sheets which do not exist in the book spread
-                    int targetSheetCount = designsheet.Sheets.Count;
+                    int targetSheetCount = designSpread.Sheets.Count;
                     int bookSheetCount = bookSpread.Sheets.Count;
                     if (bookSheetCount < targetSheetCount)
                     {
                         for (int idx = targetSheetCount - 1; idx >= bookSheetCount; idx--)
-                            designsheet.Sheets.RemoveAt(idx);
+                            designSpread.Sheets.RemoveAt(idx);
                     }
                 }
 
-                var ourWithEvents = form as IRibbonForm;
                 // Host forms that implement IRibbonForm get a SpreadDesigner_Applying notification
                 // before the target is changed. A matching SpreadDesigner_Applied notification
                 // comes after.
-                ourWithEvents?.OnExecuteCommand(this, new ExecuteCommandEventArgs("SpreadDesigner_Applying", null));
+                (form as IRibbonForm)?.OnExecuteCommand(this, new ExecuteCommandEventArgs("SpreadDesigner_Applying", null));
 
                 if (!standAlone)
                 {
@@ -2871,10 +2835,10 @@ namespace FarPoint.Win.Spread.Design
                             // overlapping block of rows and columns. For example, a 100x10 source
                             // and an 80x20 target copy an 80x10 block. The target's whole data
                             // area is cleared first, so cells outside that block end up empty.
-                            for (int i = 0, n = Math.Min(sourceSheets.Count, designsheet.Sheets.Count); i < n; i++)
+                            for (int i = 0, n = Math.Min(sourceSheets.Count, designSpread.Sheets.Count); i < n; i++)
                             {
                                 GrapeCity.Spreadsheet.Worksheet src = (GrapeCity.Spreadsheet.Worksheet)sourceSheets[i];
-                                GrapeCity.Spreadsheet.Worksheet dst = (GrapeCity.Spreadsheet.Worksheet)designsheet.AsWorkbook().Worksheets[i];
+                                GrapeCity.Spreadsheet.Worksheet dst = (GrapeCity.Spreadsheet.Worksheet)designSpread.AsWorkbook().Worksheets[i];
                                 int rows = Math.Min(src.RowCount, dst.RowCount);
                                 int columns = Math.Min(src.ColumnCount, dst.ColumnCount);
                                 dst.Clear(0, 0, dst.RowCount, dst.ColumnCount, GrapeCity.Spreadsheet.ManipulationOptions.Data);
@@ -2890,10 +2854,10 @@ namespace FarPoint.Win.Spread.Design
                         case ItemKind.FormatOnly:
                             source = bookSpread;
                             sourceSheets = source.AsWorkbook().Worksheets;
-                            for (int i = 0, n = Math.Min(sourceSheets.Count, designsheet.Sheets.Count); i < n; i++)
+                            for (int i = 0, n = Math.Min(sourceSheets.Count, designSpread.Sheets.Count); i < n; i++)
                             {
                                 GrapeCity.Spreadsheet.Worksheet src = (GrapeCity.Spreadsheet.Worksheet)sourceSheets[i];
-                                GrapeCity.Spreadsheet.Worksheet dst = (GrapeCity.Spreadsheet.Worksheet)designsheet.AsWorkbook().Worksheets[i];
+                                GrapeCity.Spreadsheet.Worksheet dst = (GrapeCity.Spreadsheet.Worksheet)designSpread.AsWorkbook().Worksheets[i];
                                 int rows = Math.Min(src.RowCount, dst.RowCount);
                                 int columns = Math.Min(src.ColumnCount, dst.ColumnCount);
                                 dst.Clear(0, 0, dst.RowCount, dst.ColumnCount, GrapeCity.Spreadsheet.ManipulationOptions.Formatting);
@@ -2904,17 +2868,17 @@ namespace FarPoint.Win.Spread.Design
                                 // Background images and grid lines are not covered by the
                                 // Formatting copy, so they are set per sheet here and for the
                                 // whole spread after the loop.
-                                designsheet.Sheets[i].BackgroundImage = source.Sheets[i].BackgroundImage;
-                                designsheet.Sheets[i].BackgroundImageLayout = source.Sheets[i].BackgroundImageLayout;
-                                designsheet.Sheets[i].VerticalGridLine = source.Sheets[i].VerticalGridLine;
-                                designsheet.Sheets[i].HorizontalGridLine = source.Sheets[i].HorizontalGridLine;
+                                designSpread.Sheets[i].BackgroundImage = source.Sheets[i].BackgroundImage;
+                                designSpread.Sheets[i].BackgroundImageLayout = source.Sheets[i].BackgroundImageLayout;
+                                designSpread.Sheets[i].VerticalGridLine = source.Sheets[i].VerticalGridLine;
+                                designSpread.Sheets[i].HorizontalGridLine = source.Sheets[i].HorizontalGridLine;
                             }
-                            designsheet.BackgroundImage = source.BackgroundImage;
-                            designsheet.BackgroundImageLayout = source.BackgroundImageLayout;
+                            designSpread.BackgroundImage = source.BackgroundImage;
+                            designSpread.BackgroundImageLayout = source.BackgroundImageLayout;
                             break;
 
                         default:
-                            designsheet.OpenExcel(cbuf, ExcelOpenFlags.UseOOXMLFormat);
+                            designSpread.OpenExcel(cbuf, ExcelOpenFlags.UseOOXMLFormat);
                             break;
                     }
                 }
@@ -2925,33 +2889,32 @@ namespace FarPoint.Win.Spread.Design
                     // carries no cell data.
                     bookSpread.Save(cbuf, serializedTarget);
                     cbuf.Seek(0, System.IO.SeekOrigin.Begin);
-                    designsheet.Open(cbuf, false);
+                    designSpread.Open(cbuf, false);
                 }
 
                 // After loading, the target may have more sheets than dataSourceList has entries.
                 // The list is padded with nulls so every sheet index can be read. For example, 5
                 // sheets and 3 entries add 2 nulls.
-                if (designsheet.Sheets.Count > dataSourceList.Count)
+                if (designSpread.Sheets.Count > dataSourceList.Count)
                 {
-                    int i = 0;
-                    for (i = dataSourceList.Count; i < designsheet.Sheets.Count; i++)
+                    for (int i = dataSourceList.Count; i < designSpread.Sheets.Count; i++)
                     {
                         dataSourceList.Add(null);
                     }
                 }
 
-                if (designsheet.Sheets.Count > serialization.Length)
+                if (designSpread.Sheets.Count > serialization.Length)
                 {
-                    Array.Resize<object>(ref serialization, designsheet.Sheets.Count);
+                    Array.Resize<object>(ref serialization, designSpread.Sheets.Count);
                 }
 
-                for (int i = 0; i <= designsheet.Sheets.Count - 1; i++)
+                for (int i = 0; i <= designSpread.Sheets.Count - 1; i++)
                 {
                     // With DataAllowAddNew, the reported row count includes the trailing new-row
                     // placeholder. One row is taken off so that rebinding does not add a second
                     // placeholder.
-                    int rowCount = designsheet.Sheets[i].RowCount;
-                    if (designsheet.Sheets[i].DataAllowAddNew)
+                    int rowCount = designSpread.Sheets[i].RowCount;
+                    if (designSpread.Sheets[i].DataAllowAddNew)
                     {
                         rowCount--;
                     }
@@ -2960,46 +2923,46 @@ namespace FarPoint.Win.Spread.Design
                     // rebind cannot move or resize them. The same shapes are unlocked again right
                     // after.
                     System.Collections.ArrayList shapeList = null;
-                    if (designsheet.Sheets[i].DataAllowAddNew)
+                    if (designSpread.Sheets[i].DataAllowAddNew)
                     {
-                        shapeList = GetShapeList(designsheet.Sheets[i]);
+                        shapeList = GetShapeList(designSpread.Sheets[i]);
                     }
 
-                    designsheet.Sheets[i].DataSource = dataSourceList[i];
-                    designsheet.Sheets[i].RowCount = rowCount;
-                    if (designsheet.Sheets[i].DataAllowAddNew && shapeList != null)
+                    designSpread.Sheets[i].DataSource = dataSourceList[i];
+                    designSpread.Sheets[i].RowCount = rowCount;
+                    if (designSpread.Sheets[i].DataAllowAddNew && shapeList != null)
                     {
                         SetShapeList(shapeList);
                     }
 
                     // Convert.ToBoolean(null) is false, so sheets added by padding the array get
                     // SerializeModels off.
-                    designsheet.Sheets[i].SerializeModels = System.Convert.ToBoolean(serialization[i]);
+                    designSpread.Sheets[i].SerializeModels = System.Convert.ToBoolean(serialization[i]);
                 }
 
                 if (applyKind == ItemKind.FormatOnly)
                 {
-                    if ((designsheet.Sheets != null) && origSheetModels != null)
+                    if ((designSpread.Sheets != null) && origSheetModels != null)
                     {
                         // here to clear back data content for different count of row and column.
                         List<String> sheetNames = new List<String>();
-                        for (var n = 0; n <= designsheet.Sheets.Count - 1; n++)
+                        for (var n = 0; n <= designSpread.Sheets.Count - 1; n++)
                         {
-                            sheetNames.Add(designsheet.Sheets[n].SheetName);
-                            designsheet.Sheets[n].SheetName = "_TEMP_SHEETNAME_APPLY_" + n;
+                            sheetNames.Add(designSpread.Sheets[n].SheetName);
+                            designSpread.Sheets[n].SheetName = "_TEMP_SHEETNAME_APPLY_" + n;
                         }
 
                         SheetView orgSheet = null;
                         bool protectState = false;
 
-                        for (int i = 0; i <= designsheet.Sheets.Count - 1; i++)
+                        for (int i = 0; i <= designSpread.Sheets.Count - 1; i++)
                         {
                             // Only sheets that existed before the apply get their original data
                             // model back. Sheets added by the open keep the model they were loaded
                             // with.
                             if (i < origSheetModels.Length)
                             {
-                                orgSheet = designsheet.Sheets[i];
+                                orgSheet = designSpread.Sheets[i];
                                 protectState = orgSheet.Protect;
                                 // Protection is lifted only while the model is replaced, and the
                                 // previous state is put back straight away.
@@ -3009,9 +2972,9 @@ namespace FarPoint.Win.Spread.Design
                             }
                         }
 
-                        for (var n = 0; n <= designsheet.Sheets.Count - 1; n++)
+                        for (var n = 0; n <= designSpread.Sheets.Count - 1; n++)
                         {
-                            designsheet.Sheets[n].SheetName = sheetNames[n];
+                            designSpread.Sheets[n].SheetName = sheetNames[n];
                         }
                     }
                 }
@@ -3056,29 +3019,18 @@ namespace FarPoint.Win.Spread.Design
                 cbuf.Close();
             }
 
-            if (designsheet.ActiveSheet != null)
+            if (designSpread.ActiveSheet != null)
             {
-                designsheet.ActiveSheet.ClearSelection();
-                // dstVw and dstIdx are not assigned anywhere above, so the target's active cell
-                // always ends up at row 0, column 0.
-                if (dstVw == -1)
-                {
-                    dstVw = 0;
-                }
-
-                if (dstIdx == -1)
-                {
-                    dstIdx = 0;
-                }
-
-                designsheet.ActiveSheet.ActiveColumnIndex = dstVw;
-                designsheet.ActiveSheet.ActiveRowIndex = dstIdx;
+                designSpread.ActiveSheet.ClearSelection();
+                // The target's active cell always ends up at row 0, column 0.
+                designSpread.ActiveSheet.ActiveColumnIndex = 0;
+                designSpread.ActiveSheet.ActiveRowIndex = 0;
 
                 // Viewports are collapsed on the target unless the "save split bar" preference is
                 // on. This is the only place that preference affects the applied result.
                 if (!standAlone && !saveSplitBars)
                 {
-                    designsheet.RemoveViewport(-1, -1);
+                    designSpread.RemoveViewport(-1, -1);
                 }
             }
 
@@ -3089,42 +3041,38 @@ namespace FarPoint.Win.Spread.Design
                 RefreshDesignSpread();
             }
 
-            var oUserActionHook = form as IRibbonForm;
-            if (oUserActionHook != null)
-            {
-                oUserActionHook.OnExecuteCommand(this, new ExecuteCommandEventArgs("SpreadDesigner_Applied", null));
-            }
+            (form as IRibbonForm)?.OnExecuteCommand(this, new ExecuteCommandEventArgs("SpreadDesigner_Applied", null));
 
             Cursor.Current = Cursors.Default;
             // Both spreads return to the sheet index that was active in the designer before the
             // apply. Loading the stream may have changed it.
             bookSpread.ActiveSheetIndex = oldSheetIndex;
-            designsheet.ActiveSheetIndex = oldSheetIndex;
+            designSpread.ActiveSheetIndex = oldSheetIndex;
 
             // after finishing applying. should update the spread to call to propgrid.
-            if (designsheet.Site != null && designsheet.Sheets.Count > 0)
+            if (designSpread.Site != null && designSpread.Sheets.Count > 0)
             {
-                System.ComponentModel.Design.IComponentChangeService changeService = (System.ComponentModel.Design.IComponentChangeService)designsheet.Site.GetService(typeof(System.ComponentModel.Design.IComponentChangeService));
+                System.ComponentModel.Design.IComponentChangeService changeService = (System.ComponentModel.Design.IComponentChangeService)designSpread.Site.GetService(typeof(System.ComponentModel.Design.IComponentChangeService));
                 if (changeService != null)
                 {
-                    changeService.OnComponentChanged(designsheet, null, null, null);
-                    for (var i = 0; i <= designsheet.Sheets.Count - 1; i++)
+                    changeService.OnComponentChanged(designSpread, null, null, null);
+                    for (var i = 0; i <= designSpread.Sheets.Count - 1; i++)
                     {
-                        changeService.OnComponentChanged(designsheet.Sheets[i], null, null, null);
+                        changeService.OnComponentChanged(designSpread.Sheets[i], null, null, null);
                     }
                 }
             }
 
-            if (designsheet.Sheets.Count > 0)
+            if (designSpread.Sheets.Count > 0)
             {
-                for (int i = 0; i <= designsheet.Sheets.Count - 1; i++)
+                for (int i = 0; i <= designSpread.Sheets.Count - 1; i++)
                 {
-                    if (designsheet.Sheets[i].AsWorksheet() != null)
+                    if (designSpread.Sheets[i].AsWorksheet() != null)
                     {
                         // Row and column resizing of the sheet corner is turned off on every
                         // worksheet-backed target sheet after each apply.
-                        designsheet.Sheets[i].SheetCorner.Rows[-1].Resizable = false;
-                        designsheet.Sheets[i].SheetCorner.Columns[-1].Resizable = false;
+                        designSpread.Sheets[i].SheetCorner.Rows[-1].Resizable = false;
+                        designSpread.Sheets[i].SheetCorner.Columns[-1].Resizable = false;
                     }
                 }
             }
@@ -3142,9 +3090,8 @@ namespace FarPoint.Win.Spread.Design
             if (sheetView.DrawingContainer != null && sheetView.DrawingContainer.Count > 0)
             {
                 System.Collections.ArrayList shapeList = new System.Collections.ArrayList();
-                int n = 0;
 
-                for (n = 0; n <= sheetView.DrawingContainer.Count - 1; n++)
+                for (int n = 0; n <= sheetView.DrawingContainer.Count - 1; n++)
                 {
                     PSShape shape = (PSShape)sheetView.DrawingContainer.ContainedObjects[n];
                     if (shape != null && !shape.Locked)
@@ -3166,19 +3113,18 @@ namespace FarPoint.Win.Spread.Design
         /// </summary>
         private bool CanApplyFormatOnly()
         {
-            FpSpread designsheet = designSpread;
-            if (designsheet.Sheets != null && bookSpread.Sheets != null)
+            if (designSpread.Sheets != null && bookSpread.Sheets != null)
             {
-                for (int count = Math.Min(designsheet.Sheets.Count, bookSpread.Sheets.Count), i = 0; i < count; i++)
+                for (int count = Math.Min(designSpread.Sheets.Count, bookSpread.Sheets.Count), i = 0; i < count; i++)
                 {
-                    if (designsheet.Sheets[i].Models.Data is FarPoint.Win.Spread.Model.GroupDataModel ^ bookSpread.Sheets[i].Models.Data is FarPoint.Win.Spread.Model.GroupDataModel)
+                    if (designSpread.Sheets[i].Models.Data is FarPoint.Win.Spread.Model.GroupDataModel ^ bookSpread.Sheets[i].Models.Data is FarPoint.Win.Spread.Model.GroupDataModel)
                     {
                         return false;
                     }
 
-                    if (designsheet.Sheets[i].Models.Data is FarPoint.Win.Spread.Model.GroupDataModel)
+                    if (designSpread.Sheets[i].Models.Data is FarPoint.Win.Spread.Model.GroupDataModel)
                     {
-                        if (designsheet.Sheets[i].RowCount != bookSpread.Sheets[i].RowCount || designsheet.Sheets[i].ColumnCount != bookSpread.Sheets[i].ColumnCount)
+                        if (designSpread.Sheets[i].RowCount != bookSpread.Sheets[i].RowCount || designSpread.Sheets[i].ColumnCount != bookSpread.Sheets[i].ColumnCount)
                         {
                             return false;
                         }
@@ -3196,9 +3142,7 @@ namespace FarPoint.Win.Spread.Design
         /// </summary>
         private void SetShapeList(System.Collections.ArrayList shapeList)
         {
-            int n = 0;
-
-            for (n = 0; n <= shapeList.Count - 1; n++)
+            for (int n = 0; n <= shapeList.Count - 1; n++)
             {
                 PSShape shape = (PSShape)shapeList[n];
                 if (shape != null && shape.Locked)
@@ -3236,19 +3180,17 @@ namespace FarPoint.Win.Spread.Design
                             // the answer, the column loop stops.
                             if (!data.IsColumnBound(i) || table.Columns[i].ColumnName != data.GetDataColumnName(i))
                             {
-                                ResourceManager rm = common._a();
-                                dr = MessageBox.Show(rm.GetString("AutoGenColumnsPrompt1") + k.ToString() + common.rm.GetString("AutoGenColumnsPrompt2"),
+                                dr = MessageBox.Show(common.rm.GetString("AutoGenColumnsPrompt1") + k.ToString() + common.rm.GetString("AutoGenColumnsPrompt2"),
                                  bookSpread.MessageBoxCaption, MessageBoxButtons.YesNoCancel);
 
                                 if (dr == DialogResult.Yes)
                                 {
-                                    string[] names = null;
                                     // The array has one more slot than there are columns. Only the
                                     // first ColumnCount names are filled and used.
-                                    names = new string[sheetView.ColumnCount + 1];
+                                    string[] names = new string[sheetView.ColumnCount + 1];
                                     for (int i2 = 0; i2 <= sheetView.ColumnCount - 1; i2++)
                                     {
-                                        names[i2] = Convert.ToString(data.GetDataColumnName(i2));
+                                        names[i2] = data.GetDataColumnName(i2);
                                     }
 
                                     // Auto generation is turned off first, then each column is
@@ -3301,14 +3243,13 @@ namespace FarPoint.Win.Spread.Design
                     StyleInfo styleInfo2 = null;
 
                     FarPoint.Win.Spread.Model.IDataSourceSupport dataColumns = (FarPoint.Win.Spread.Model.IDataSourceSupport)sheetView.Models.Data;
-                    ResourceManager rm = common._a();
                     // The loop runs through index ColumnCount, one past the last column, so
                     // IsColumnBound must answer false for it.
                     for (int j = 0; j <= sheetView.ColumnCount; j++)
                     {
                         if (dataColumns.IsColumnBound(j))
                         {
-                            int nColumn = Convert.ToInt32(dataColumns.GetDataColumnFromModelColumn(j));
+                            int nColumn = dataColumns.GetDataColumnFromModelColumn(j);
 
                             styleInfo1 = sheetView.Models.Style.GetDirectInfo(-1, j, null);
                             styleInfo2 = newSheetView.Models.Style.GetDirectInfo(-1, nColumn, null);
@@ -3347,13 +3288,12 @@ namespace FarPoint.Win.Spread.Design
 
                     if (isChanged)
                     {
-                        dr = MessageBox.Show(sheetView.SheetName + rm.GetString("DataAutoCellTypesWarning"), bookSpread.MessageBoxCaption, MessageBoxButtons.YesNoCancel);
+                        dr = MessageBox.Show(sheetView.SheetName + common.rm.GetString("DataAutoCellTypesWarning"), bookSpread.MessageBoxCaption, MessageBoxButtons.YesNoCancel);
                         if (DialogResult.Yes == dr)
                         {
                             // Column widths are saved and put back, because turning off
                             // DataAutoCellTypes would reset them.
-                            int[] widths = null;
-                            widths = new int[sheetView.ColumnCount + 1];
+                            int[] widths = new int[sheetView.ColumnCount + 1];
                             for (int i = 0; i <= sheetView.ColumnCount - 1; i++)
                             {
                                 widths[i] = Convert.ToInt32(sheetView.GetColumnWidth(i));
@@ -3382,7 +3322,7 @@ namespace FarPoint.Win.Spread.Design
                         {
                             if (dataColumns.IsColumnBound(j))
                             {
-                                int nColumn = Convert.ToInt32(dataColumns.GetDataColumnFromModelColumn(j));
+                                int nColumn = dataColumns.GetDataColumnFromModelColumn(j);
 
                                 if (!sheetView.DataAutoCellTypes)
                                 {
@@ -3431,7 +3371,7 @@ namespace FarPoint.Win.Spread.Design
 
                         if (isSizeChanged)
                         {
-                            dr = MessageBox.Show(sheetView.SheetName + rm.GetString("DataAutoSizeWarning"), bookSpread.MessageBoxCaption, MessageBoxButtons.YesNoCancel);
+                            dr = MessageBox.Show(sheetView.SheetName + common.rm.GetString("DataAutoSizeWarning"), bookSpread.MessageBoxCaption, MessageBoxButtons.YesNoCancel);
 
                             if (DialogResult.Yes == dr)
                             {
@@ -3463,10 +3403,8 @@ namespace FarPoint.Win.Spread.Design
 
             format.Serialize(mStream, baseDataModel);
             mStream.Seek(0, System.IO.SeekOrigin.Begin);
-            mStream.Seek(0, System.IO.SeekOrigin.Begin);
 
-            FarPoint.Win.Spread.Model.BaseSheetDataModel cloneDataModel;
-            cloneDataModel = (FarPoint.Win.Spread.Model.BaseSheetDataModel)format.Deserialize(mStream);
+            FarPoint.Win.Spread.Model.BaseSheetDataModel cloneDataModel = (FarPoint.Win.Spread.Model.BaseSheetDataModel)format.Deserialize(mStream);
             mStream.Close();
             mStream.Dispose();
             return cloneDataModel;
@@ -3699,7 +3637,6 @@ namespace FarPoint.Win.Spread.Design
                 return;
             }
 
-            menuType = e.ContextMenuType;
             bool isCellMenu = menuType == ContextMenuType.Viewport || menuType == ContextMenuType.Corner
                 || menuType == ContextMenuType.ColumnHeader || menuType == ContextMenuType.RowHeader
                 || menuType == ContextMenuType.ColumnFooter;
@@ -3905,8 +3842,8 @@ namespace FarPoint.Win.Spread.Design
                 return;
             }
 
-            int lastRow = Convert.ToInt32(sheetView.GetLastNonEmptyRow(NonEmptyItemFlag.Data));
-            int lastColumn = Convert.ToInt32(sheetView.GetLastNonEmptyColumn(NonEmptyItemFlag.Data));
+            int lastRow = sheetView.GetLastNonEmptyRow(NonEmptyItemFlag.Data);
+            int lastColumn = sheetView.GetLastNonEmptyColumn(NonEmptyItemFlag.Data);
             // No data in the sheet means nothing is selected.
             if (lastRow == -1 | lastColumn == -1)
             {
@@ -4355,8 +4292,7 @@ namespace FarPoint.Win.Spread.Design
         {
             if (!standAlone)
             {
-                Type resources = typeof(Designer);
-                ResourceManager rm = new ResourceManager(resources);
+                ResourceManager rm = new ResourceManager(typeof(Designer));
                 // Revert defaults to No. In standalone mode it always returns false without
                 // asking.
                 if (MessageBox.Show(rm.GetString("RevertPrompt"), bookSpread.MessageBoxCaption, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
@@ -4434,8 +4370,8 @@ namespace FarPoint.Win.Spread.Design
                 return;
             }
 
-            RibbonSplitButton undo = (RibbonSplitButton)((RibbonItemCollection)qat.Items)["Undo"];
-            RibbonSplitButton redo = (RibbonSplitButton)((RibbonItemCollection)qat.Items)["Redo"];
+            RibbonSplitButton undo = (RibbonSplitButton)qat.Items["Undo"];
+            RibbonSplitButton redo = (RibbonSplitButton)qat.Items["Redo"];
             ResourceManager rm = new ResourceManager(typeof(Designer));
             ArrayList actions;
 
@@ -4448,7 +4384,7 @@ namespace FarPoint.Win.Spread.Design
                     UndoAction lastAction = (UndoAction)actions[actions.Count - 1];
                     if (lastAction != null)
                     {
-                        undo.ToolTip = string.Format(Convert.ToString(rm.GetString("QAT.Uno.ToolTip")), lastAction.ToString());
+                        undo.ToolTip = string.Format(rm.GetString("QAT.Uno.ToolTip"), lastAction.ToString());
                         SetItemEnabled(undo, true);
                     }
                 }
@@ -4469,7 +4405,7 @@ namespace FarPoint.Win.Spread.Design
                     UndoAction lastAction = (UndoAction)actions[actions.Count - 1];
                     if (lastAction != null)
                     {
-                        redo.ToolTip = string.Format(Convert.ToString(rm.GetString("QAT.Redo.ToolTip")), lastAction.ToString());
+                        redo.ToolTip = string.Format(rm.GetString("QAT.Redo.ToolTip"), lastAction.ToString());
                         SetItemEnabled(redo, true);
                     }
                 }
@@ -4556,10 +4492,8 @@ namespace FarPoint.Win.Spread.Design
             }
         }
 
-        private void UpdateWorkbook(FpSpread source)
+        private void UpdateWorkbook(FpSpread targetSpread)
         {
-            FpSpread targetSpread = null;
-            targetSpread = source;
             GrapeCity.Core.ChunkedMemoryStream cbuf = new GrapeCity.Core.ChunkedMemoryStream();
             bool excelMode = (targetSpread.LegacyBehaviors & LegacyBehaviors.Style) == LegacyBehaviors.None;
             // A target with no legacy style goes through OOXML, and any other target through the

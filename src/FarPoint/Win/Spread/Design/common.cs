@@ -10,8 +10,6 @@ namespace FarPoint.Win.Spread.Design
     {
         internal static ResourceManager rm = new ResourceManager("FarPoint.Win.Spread.Design.common", typeof(common).Assembly);
 
-        internal static ResourceManager _a() => rm;
-
         // Opens the help file, when found, at the topic.
         internal static void DisplayHelp(Form owner, string topic)
         {
