@@ -85,9 +85,9 @@ namespace FarPoint.Win.Spread.Design
         private FpSpread bookSpread;
         private PropertyGrid propGrid;
         private SplitContainer splitContainer1;
-        private Panel panel2;
-        private Panel panel1;
-        private Panel workbookContainerPanel;
+        private Panel propGridContainerPanel;
+        private Panel selectContainerPanel;
+        private Panel rightPanel;
         private ComboBox cboSelect;
         private ContextMenuStrip propGridContextMenuStrip;
         private ToolStripMenuItem pGContextResetMenuItem;
@@ -4571,12 +4571,12 @@ namespace FarPoint.Win.Spread.Design
             this.ribbonBar = new GrapeCity.Spreadsheet.WinForms.Ribbon.RibbonBar();
             this.barDivider = new System.Windows.Forms.Splitter();
             this.splitContainer1 = new System.Windows.Forms.SplitContainer();
-            this.panel2 = new System.Windows.Forms.Panel();
+            this.propGridContainerPanel = new System.Windows.Forms.Panel();
             this.StatusBarPanel = new System.Windows.Forms.Panel();
-            this.workbookContainerPanel = new System.Windows.Forms.Panel();
+            this.rightPanel = new System.Windows.Forms.Panel();
             this.propGrid = new System.Windows.Forms.PropertyGrid();
             this.cboSelect = new System.Windows.Forms.ComboBox();
-            this.panel1 = new System.Windows.Forms.Panel();
+            this.selectContainerPanel = new System.Windows.Forms.Panel();
             this.propGridContextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
             this.pGContextResetMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 
@@ -4594,10 +4594,10 @@ namespace FarPoint.Win.Spread.Design
             this.splitContainer1.Panel1.SuspendLayout();
             this.splitContainer1.Panel2.SuspendLayout();
             this.splitContainer1.SuspendLayout();
-            this.workbookContainerPanel.SuspendLayout();
-            this.panel2.SuspendLayout();
+            this.rightPanel.SuspendLayout();
+            this.propGridContainerPanel.SuspendLayout();
             this.StatusBarPanel.SuspendLayout();
-            this.panel1.SuspendLayout();
+            this.selectContainerPanel.SuspendLayout();
             this.form.SuspendLayout();
             //
             // splitContainer1
@@ -4623,36 +4623,36 @@ namespace FarPoint.Win.Spread.Design
             //
             this.splitContainer1.Panel2.BackColor = System.Drawing.Color.White;
             this.splitContainer1.Panel2.Padding = new System.Windows.Forms.Padding(0, 0, 2, 0);
-            this.splitContainer1.Panel2.Controls.Add(this.workbookContainerPanel);
+            this.splitContainer1.Panel2.Controls.Add(this.rightPanel);
             this.splitContainer1.Panel2.ForeColor = System.Drawing.Color.FromArgb(((int)(((byte)(68)))), ((int)(((byte)(68)))), ((int)(((byte)(68)))));
             //
-            // workbookContainerPanel
+            // rightPanel
             //
-            this.workbookContainerPanel.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.workbookContainerPanel.Location = new System.Drawing.Point(0, 0);
-            this.workbookContainerPanel.Margin = new System.Windows.Forms.Padding(0);
-            this.workbookContainerPanel.Size = new System.Drawing.Size(290, 30);
-            this.workbookContainerPanel.TabIndex = 0;
-            this.workbookContainerPanel.BackColor = System.Drawing.Color.White;
-            this.workbookContainerPanel.Controls.Add(panel2);
-            this.workbookContainerPanel.Controls.Add(panel1);
-            this.workbookContainerPanel.ForeColor = System.Drawing.Color.FromArgb(((int)(((byte)(68)))), ((int)(((byte)(68)))), ((int)(((byte)(68)))));
-            this.workbookContainerPanel.Name = "pnlRightControl";
+            this.rightPanel.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.rightPanel.Location = new System.Drawing.Point(0, 0);
+            this.rightPanel.Margin = new System.Windows.Forms.Padding(0);
+            this.rightPanel.Size = new System.Drawing.Size(290, 30);
+            this.rightPanel.TabIndex = 0;
+            this.rightPanel.BackColor = System.Drawing.Color.White;
+            this.rightPanel.Controls.Add(propGridContainerPanel);
+            this.rightPanel.Controls.Add(selectContainerPanel);
+            this.rightPanel.ForeColor = System.Drawing.Color.FromArgb(((int)(((byte)(68)))), ((int)(((byte)(68)))), ((int)(((byte)(68)))));
+            this.rightPanel.Name = "pnlRightControl";
             // statusbar Panel
             this.StatusBarPanel.Name = "pnlBottomControl";
             this.StatusBarPanel.Dock = DockStyle.Bottom;
             this.StatusBarPanel.Size = new System.Drawing.Size(200, 22);
             this.StatusBarPanel.Controls.Add(this.statusBar1);
             //
-            // panel2
+            // propGridContainerPanel
             //
-            this.panel2.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.panel2.Location = new System.Drawing.Point(0, 25);
-            this.panel2.Size = new System.Drawing.Size(290, 365);
-            this.panel2.BackColor = System.Drawing.Color.White;
-            this.panel2.Controls.Add(this.propGrid);
-            this.panel2.ForeColor = System.Drawing.Color.FromArgb(((int)(((byte)(68)))), ((int)(((byte)(68)))), ((int)(((byte)(68)))));
-            this.panel2.Name = "pnlPropgridContainer";
+            this.propGridContainerPanel.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.propGridContainerPanel.Location = new System.Drawing.Point(0, 25);
+            this.propGridContainerPanel.Size = new System.Drawing.Size(290, 365);
+            this.propGridContainerPanel.BackColor = System.Drawing.Color.White;
+            this.propGridContainerPanel.Controls.Add(this.propGrid);
+            this.propGridContainerPanel.ForeColor = System.Drawing.Color.FromArgb(((int)(((byte)(68)))), ((int)(((byte)(68)))), ((int)(((byte)(68)))));
+            this.propGridContainerPanel.Name = "pnlPropgridContainer";
             //
             // propGrid
             //
@@ -4676,16 +4676,16 @@ namespace FarPoint.Win.Spread.Design
             this.cboSelect.Name = "cboSelect";
             this.cboSelect.SelectedIndexChanged += new System.EventHandler(this.TreeCombo_SelectedIndexChanged);
             //
-            // panel1
+            // selectContainerPanel
             //
-            this.panel1.Dock = System.Windows.Forms.DockStyle.Top;
-            this.panel1.Location = new System.Drawing.Point(0, 0);
-            this.panel1.Size = new System.Drawing.Size(290, 25);
-            this.panel1.TabIndex = 0;
-            this.panel1.BackColor = System.Drawing.Color.White;
-            this.panel1.Controls.Add(this.cboSelect);
-            this.panel1.ForeColor = System.Drawing.Color.FromArgb(((int)(((byte)(68)))), ((int)(((byte)(68)))), ((int)(((byte)(68)))));
-            this.panel1.Name = "pnlSelectContainer";
+            this.selectContainerPanel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.selectContainerPanel.Location = new System.Drawing.Point(0, 0);
+            this.selectContainerPanel.Size = new System.Drawing.Size(290, 25);
+            this.selectContainerPanel.TabIndex = 0;
+            this.selectContainerPanel.BackColor = System.Drawing.Color.White;
+            this.selectContainerPanel.Controls.Add(this.cboSelect);
+            this.selectContainerPanel.ForeColor = System.Drawing.Color.FromArgb(((int)(((byte)(68)))), ((int)(((byte)(68)))), ((int)(((byte)(68)))));
+            this.selectContainerPanel.Name = "pnlSelectContainer";
             // 
             // ribbonBar
             // 
@@ -4758,9 +4758,9 @@ namespace FarPoint.Win.Spread.Design
             this.splitContainer1.Panel2.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)this.splitContainer1).EndInit();
             this.splitContainer1.ResumeLayout(false);
-            this.workbookContainerPanel.ResumeLayout(false);
-            this.panel2.ResumeLayout(false);
-            this.panel1.ResumeLayout(false);
+            this.rightPanel.ResumeLayout(false);
+            this.propGridContainerPanel.ResumeLayout(false);
+            this.selectContainerPanel.ResumeLayout(false);
             this.StatusBarPanel.ResumeLayout(false);
             this.form.ResumeLayout(false);
         }
