@@ -1231,10 +1231,10 @@ namespace FarPoint.Win.Spread.Design
         /// <summary>
         /// This overload only reorders the arguments of the CellRange-first version below.
         /// </summary>
-        private CellRange GetCurrentSelectionRange(FpSpread sheet, CellRange range, bool allowSpanTest = false,
+        private CellRange GetCurrentSelectionRange(FpSpread spread, CellRange range, bool allowSpanTest = false,
             bool allowWholeSheetSelectOnLegacyMode = false)
         {
-            return GetCurrentSelectionRange(range, sheet, allowSpanTest, allowWholeSheetSelectOnLegacyMode);
+            return GetCurrentSelectionRange(range, spread, allowSpanTest, allowWholeSheetSelectOnLegacyMode);
         }
 
         private CellRange GetCurrentSelectionRange(CellRange rg, FpSpread book,
@@ -1297,7 +1297,7 @@ namespace FarPoint.Win.Spread.Design
         /// Each range is normalized on its own, and the output has the same length and order as the
         /// input. A null input gives null.
         /// </summary>
-        private CellRange[] GetCurrentSelectionRange(FpSpread sheet, CellRange[] sl)
+        private CellRange[] GetCurrentSelectionRange(FpSpread spread, CellRange[] sl)
         {
             if (sl == null)
                 return null;
@@ -1307,7 +1307,7 @@ namespace FarPoint.Win.Spread.Design
 
             for (int i = 0; i <= sl.Length - 1; i++)
             {
-                range = GetCurrentSelectionRange(sheet, sl[i], false, false);
+                range = GetCurrentSelectionRange(spread, sl[i], false, false);
                 list.Add(range);
             }
 
@@ -1436,14 +1436,14 @@ namespace FarPoint.Win.Spread.Design
             {
                 bool designMode = designSpread != null && designSpread.Site != null && designSpread.Site.DesignMode;
 
-                SetToggleButtonCommandParameter(prefItems, AllowDragFillItem, allowDragFill);
-                SetToggleButtonCommandParameter(prefItems, SaveSplitBarItem, saveSplitBars);
-                SetToggleButtonCommandParameter(prefItems, ShowPropertyGridItem, ShowPropertyGrid);
-                RibbonToggleButton cbTypeCondition = SetToggleButtonCommandParameter(prefItems, ShowAllTypeConditionalFormatItem, showAllConditionWithFormat);
+                SetToggleButtonPressed(prefItems, AllowDragFillItem, allowDragFill);
+                SetToggleButtonPressed(prefItems, SaveSplitBarItem, saveSplitBars);
+                SetToggleButtonPressed(prefItems, ShowPropertyGridItem, ShowPropertyGrid);
+                RibbonToggleButton cbTypeCondition = SetToggleButtonPressed(prefItems, ShowAllTypeConditionalFormatItem, showAllConditionWithFormat);
                 // The old conditional format toggle is enabled only when a legacy style is in
                 // effect. ShowConditionsWithFormatting also shows that menu only then.
                 cbTypeCondition.Enabled = ((bookSpread.LegacyBehaviors & LegacyBehaviors.Style) != LegacyBehaviors.None);
-                SetToggleButtonCommandParameter(prefItems, ShowHiddenSheetsItem, showHiddenSheets);
+                SetToggleButtonPressed(prefItems, ShowHiddenSheetsItem, showHiddenSheets);
 
                 // Outside design mode, the drag fill and hidden sheets preferences have no effect,
                 // so their toggles are hidden.
@@ -2139,7 +2139,7 @@ namespace FarPoint.Win.Spread.Design
             return tab.Groups["Designer"].Items["Preferences"] as RibbonMenu;
         }
 
-        private RibbonToggleButton SetToggleButtonCommandParameter(RibbonMenu menu, string name, bool pressed)
+        private RibbonToggleButton SetToggleButtonPressed(RibbonMenu menu, string name, bool pressed)
         {
             RibbonToggleButton button = (RibbonToggleButton)menu.Items[name];
             button.Pressed = pressed;
