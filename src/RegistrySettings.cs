@@ -13,19 +13,19 @@ internal static class RegistrySettings
     {
         // All four keys start as null so the finally block can close whichever ones were opened
         // before a failure.
-        RegistryKey app = null;
+        RegistryKey software = null;
         RegistryKey vb = null;
         RegistryKey fp = null;
-        RegistryKey design = null;
+        RegistryKey startup = null;
 
         try
         {
-            app = Registry.CurrentUser.OpenSubKey("Software", true);
-            vb = app.OpenSubKey("VB and VBA Program Settings", true);
+            software = Registry.CurrentUser.OpenSubKey("Software", true);
+            vb = software.OpenSubKey("VB and VBA Program Settings", true);
             if (vb == null)
             {
-                app.CreateSubKey("VB and VBA Program Settings").Close();
-                vb = app.OpenSubKey("VB and VBA Program Settings", true);
+                software.CreateSubKey("VB and VBA Program Settings").Close();
+                vb = software.OpenSubKey("VB and VBA Program Settings", true);
             }
 
             fp = vb.OpenSubKey("FarPoint.Win.Spread.Design", true);
@@ -35,11 +35,11 @@ internal static class RegistrySettings
                 fp = vb.OpenSubKey("FarPoint.Win.Spread.Design", true);
             }
 
-            design = fp.OpenSubKey("Startup", true);
-            if (design == null)
+            startup = fp.OpenSubKey("Startup", true);
+            if (startup == null)
             {
                 fp.CreateSubKey("Startup").Close();
-                design = fp.OpenSubKey("Startup", true);
+                startup = fp.OpenSubKey("Startup", true);
             }
         }
         catch { ;}
@@ -47,13 +47,13 @@ internal static class RegistrySettings
         {
             // The Software key and the intermediate keys are closed here. The Startup key is
             // returned open, and the caller must close it.
-            if (app != null) app.Close();
+            if (software != null) software.Close();
             if (vb != null) vb.Close();
             if(fp != null) fp.Close();
         }
         // This is null if any step threw, for example on denied access, so callers must allow for
         // a null key.
-        return design;
+        return startup;
     }
 
     /// <summary>
@@ -84,18 +84,18 @@ internal static class RegistrySettings
     /// <param name="defaultValue">A defualt value if the key is not found</param>
     public static string LoadSetting(string name, string defaultValue = "")
     {
-        RegistryKey saveKey = OpenStartupKey();
+        RegistryKey startupKey = OpenStartupKey();
         Object value = null;
         try
         {
             // A missing value yields defaultValue. A null key throws here and is swallowed, which
             // leaves value null.
-            value = saveKey.GetValue(name, defaultValue);
+            value = startupKey.GetValue(name, defaultValue);
         }
         catch { ;}
         finally
         {
-            if (saveKey != null) saveKey.Close();
+            if (startupKey != null) startupKey.Close();
         }
 
         // A non-string registry value comes back through ToString. If the read failed,
