@@ -988,7 +988,7 @@ namespace FarPoint.Win.Spread.Design
             // changes made meanwhile do not overwrite it.
             if (!comboSelectionEnabled) return;
             SheetView currentSheetView = this.bookSpread.ActiveSheet;
-            bool flag = currentSheetView?.AsWorksheet() != null;
+            bool hasWorksheet = currentSheetView?.AsWorksheet() != null;
             int index = this.cboSelect.SelectedIndex;
 
             switch (index)
@@ -1032,7 +1032,7 @@ namespace FarPoint.Win.Spread.Design
                     bool excelMode = (bookSpread.LegacyBehaviors & LegacyBehaviors.Style) == LegacyBehaviors.None;
                     if (currentSheetView != null)
                     {
-                        if (flag)
+                        if (hasWorksheet)
                         {
                             if (currentSheetView.SelectionCount > 0)
                             {
